@@ -1,0 +1,11 @@
+using Talneren.Approval;
+
+namespace Talneren.Approval
+{
+	/// <summary>
+	/// Marker for join nodes; the engine casts Logical nodes to it.
+	/// </summary>
+	public interface ILogicalElement : INode
+	{
+	}
+}

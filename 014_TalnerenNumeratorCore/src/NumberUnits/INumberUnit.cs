@@ -1,0 +1,11 @@
+namespace Talneren.Numerator.Core.NumberUnits
+{
+    public interface INumberUnit
+    {
+        /// <summary>
+        /// The text this part contributes to the final number.
+        /// </summary>
+        string GetValue();
+
+    }
+}
