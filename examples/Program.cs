@@ -1,0 +1,25 @@
+using System;
+using System.Linq;
+
+/// <summary>
+/// Plays the caller's (or the host platform's) part for each library: one subcommand per job,
+/// on input given on the command line or in files.
+/// </summary>
+static partial class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length == 0)
+        {
+            Console.Error.WriteLine("usage: Examples <subcommand> [arguments]; see README.md");
+            return 1;
+        }
+        string[] rest = args.Skip(1).ToArray();
+        switch (args[0])
+        {
+            default:
+                Console.Error.WriteLine("unknown subcommand: " + args[0]);
+                return 1;
+        }
+    }
+}
