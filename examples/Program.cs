@@ -17,6 +17,13 @@ static partial class Program
         string[] rest = args.Skip(1).ToArray();
         switch (args[0])
         {
+            case "recognize": return RecognizerCore.Recognize(rest);
+            case "bookmarks": return WordUtilExample.BookMarks(rest);
+            case "url": return WordUtilExample.Url(rest);
+            case "upload-result": return UploadResultExample.Read(rest);
+            case "verify-signature": return SignatureExample.Verify(rest);
+            case "m4d-compare": return SignatureExample.CompareM4D(rest);
+            case "log": return LoggingExample.Log(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;

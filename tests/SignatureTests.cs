@@ -1,0 +1,54 @@
+using System;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using Talneren.SignatureVerification;
+using Xunit;
+
+public class SignatureTests
+{
+    static readonly byte[] Content = Encoding.UTF8.GetBytes("signed content");
+
+    static byte[] Sign(byte[] content)
+    {
+        using var key = RSA.Create(2048);
+        var req = new CertificateRequest("CN=Signer, O=Test", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        using var cert = req.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        var cms = new SignedCms(new ContentInfo(content), true);
+        cms.ComputeSignature(new CmsSigner(cert));
+        return cms.Encode();
+    }
+
+    [Fact]
+    public void VerifiesDetachedSignatureAndGivesSigner()
+    {
+        var signed = new SignedFileByDER(Content, Sign(Content));
+        var result = signed.Verify();
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal("CN=Signer, O=Test", result.Certificate.Subject);
+        Assert.Equal("CN=Signer, O=Test", signed.VerifyM4D());
+    }
+
+    [Fact]
+    public void ChangedFileOrBrokenSignatureFails()
+    {
+        var tampered = new SignedFileByDER(Encoding.UTF8.GetBytes("other content"), Sign(Content));
+        var result = tampered.Verify();
+        Assert.False(result.Success);
+        Assert.NotNull(result.Certificate);
+        Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
+        Assert.Equal("", tampered.VerifyM4D());
+        var garbage = new SignedFileByDER(Content, new byte[] { 1, 2, 3 }).Verify();
+        Assert.False(garbage.Success);
+        Assert.Null(garbage.Certificate);
+    }
+
+    [Fact]
+    public void M4DRecordsCompareOnAllFourFields()
+    {
+        var a = new M4DSignVerificationDto { INNLE = "7700000000", INNIE = "", SNILS = "1", OGRN = "2" };
+        Assert.True(a.Compare(new M4DSignVerificationDto { INNLE = "7700000000", INNIE = "", SNILS = "1", OGRN = "2" }));
+        Assert.False(a.Compare(new M4DSignVerificationDto { INNLE = "7700000000", INNIE = "", SNILS = "1", OGRN = "3" }));
+    }
+}
