@@ -4,9 +4,9 @@ using System.IO;
 using Talneren.Recognizer.Core;
 using Talneren.Recognizer.Core.Extractors;
 using Talneren.Recognizer.Core.Rules;
-using Terrasoft.Core;
-using Terrasoft.Core.DB;
-using Terrasoft.Core.Entities;
+using BPMSoft.Core;
+using BPMSoft.Core.DB;
+using BPMSoft.Core.Entities;
 
 namespace Talneren.Recognizer.Bpm
 {

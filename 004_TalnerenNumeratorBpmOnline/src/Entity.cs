@@ -1,9 +1,9 @@
 using System;
 using System.Data;
 using Talneren.Numerator.Core;
-using Terrasoft.Core;
-using Terrasoft.Core.DB;
-using Terrasoft.Core.Entities;
+using BPMSoft.Core;
+using BPMSoft.Core.DB;
+using BPMSoft.Core.Entities;
 
 namespace Talneren.Numerator.BpmOnline
 {
@@ -12,9 +12,9 @@ namespace Talneren.Numerator.BpmOnline
     /// </summary>
     public class Entity : IEntity
     {
-        private readonly Terrasoft.Core.Entities.Entity _bpmEntity;
+        private readonly BPMSoft.Core.Entities.Entity _bpmEntity;
 
-        public Entity(Terrasoft.Core.Entities.Entity bpmEntity)
+        public Entity(BPMSoft.Core.Entities.Entity bpmEntity)
         {
             _bpmEntity = bpmEntity;
         }

@@ -5,8 +5,8 @@ using Common.Logging;
 using Talneren.Numerator.BpmOnline.Incrementer;
 using Talneren.Numerator.Core;
 using Talneren.Numerator.Core.Settings;
-using Terrasoft.Core;
-using Terrasoft.Core.Entities;
+using BPMSoft.Core;
+using BPMSoft.Core.Entities;
 
 namespace Talneren.Numerator.BpmOnline
 {
@@ -27,7 +27,7 @@ namespace Talneren.Numerator.BpmOnline
         /// <summary>
         /// Any exception is logged and swallowed, so the insert goes on without a number.
         /// </summary>
-        public void OnInserting(Terrasoft.Core.Entities.Entity entity, UserConnection userConnection)
+        public void OnInserting(BPMSoft.Core.Entities.Entity entity, UserConnection userConnection)
         {
             try
             {
@@ -99,16 +99,16 @@ namespace Talneren.Numerator.BpmOnline
         }
 
         /// <summary>
-        /// Year parts share one counter per schema, so it counts all records of the schema and
+        /// SequenceNumber parts share one yearly counter per schema, so it counts all records of the schema and
         /// resets every year.
         /// </summary>
         private INumberStorage GetNumberStorage(NumeratorSetting settings,  NumeratorBlock block, BpmOnline.Entity entity, UserConnection userConnection)
         {
-            if (block.Type == NumberPartType.Year)
+            if (block.Type == NumberPartType.SequenceNumber)
             {
                 return new NumberStorage(settings.SchemaName, userConnection, YearIncrementer);
             }
-            else if (block.Type == NumberPartType.Column)
+            else if (block.Type == NumberPartType.SequenceNumberByColumn)
             {
                 object recorBindingValue = entity.Get<Guid>(block.Column);
                 // A column part gets its own counter per linked record, for example

@@ -2,8 +2,8 @@ using System;
 using System.Data;
 using Talneren.Numerator.BpmOnline.Incrementer;
 using Talneren.Numerator.Core;
-using Terrasoft.Core;
-using Terrasoft.Core.DB;
+using BPMSoft.Core;
+using BPMSoft.Core.DB;
 
 namespace Talneren.Numerator.BpmOnline
 {

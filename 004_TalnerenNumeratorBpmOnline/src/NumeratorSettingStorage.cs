@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Terrasoft.Core;
-using Terrasoft.Core.DB;
+using BPMSoft.Core;
+using BPMSoft.Core.DB;
 
 namespace Talneren.Numerator.BpmOnline
 {
@@ -91,7 +91,7 @@ namespace Talneren.Numerator.BpmOnline
             if (!_memoryCache.TryGetValue(schemaName, out var numeratorSetting))
             {
                 numeratorSetting =
-                    (NumeratorSetting) Terrasoft.Core.Store.Store.Cache[Terrasoft.Core.Store.CacheLevel.ThreadSession]
+                    (NumeratorSetting) BPMSoft.Core.Store.Store.Cache[BPMSoft.Core.Store.CacheLevel.ThreadSession]
                         ["SmrNumeratorSetting_" + schemaName];
             }
 
@@ -104,7 +104,7 @@ namespace Talneren.Numerator.BpmOnline
                 return;
             
             // Writes the same instance to both caches.
-            Terrasoft.Core.Store.Store.Cache[Terrasoft.Core.Store.CacheLevel.ThreadSession]
+            BPMSoft.Core.Store.Store.Cache[BPMSoft.Core.Store.CacheLevel.ThreadSession]
                     ["SmrNumeratorSetting_" + schemaName] = _memoryCache[schemaName] = settings;
         }
     }

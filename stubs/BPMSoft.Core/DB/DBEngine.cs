@@ -1,0 +1,18 @@
+// Stand-in for the host platform's API (not the real platform): only the members the parts call.
+namespace BPMSoft.Core.DB
+{
+	public enum DBEngineType
+	{
+		MSSql,
+		Oracle,
+		PostgreSql
+	}
+
+	/// <summary>
+	/// The database engine of a connection; this stand-in always runs on PostgreSQL.
+	/// </summary>
+	public class DBEngine
+	{
+		public DBEngineType DBEngineType => DBEngineType.PostgreSql;
+	}
+}
