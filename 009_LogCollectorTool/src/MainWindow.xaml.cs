@@ -89,6 +89,10 @@ namespace LogCollectorTool
             NGL_ERROR_PROCESS_HANDLE = 148,
             ERROR_LCT_NATIVE_NOT_FOUND = 149,
             NGL_FETCH_IMS_TOKEN_SUCCESS = 150,
+            CONFIGURED_FOR_ELEVATION = 151,
+            ERROR_CREATING_ZIPFILE = 152,
+            LCT_FILE_MOVE_EXCEPTION = 153,
+            LCT_USER_CANCELLED_WORKFLOW = 154,
         }
 
         public class Logger

@@ -138,6 +138,9 @@ namespace LogCollectorTool
         public Upload(String token = "_noval")
         {
             InitializeComponent();
+            pageDescription.Text = UploadPageDescription;
+            uploadText.Text = UploadPageText;
+            uploadCancelText.Text = UploadPageCancelText;
             access_token = token;
             bs = new BusySpinner();
             messageLogger = new Logger();
