@@ -17,6 +17,9 @@ static partial class Program
         string[] rest = args.Skip(1).ToArray();
         switch (args[0])
         {
+            case "xlsx-cell": return OpenXml.Cell(rest);
+            case "xlsx-setcell": return OpenXml.SetCell(rest);
+            case "pptx-slides": return OpenXml.Slides(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;

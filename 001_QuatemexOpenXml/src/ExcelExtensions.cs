@@ -66,7 +66,7 @@ namespace Quatemex.OpenXml
         {
             // Matching is by RowIndex only; a row without a RowIndex never matches, so a second
             // row with the same index can be appended.
-            var row = sheetData.Elements<Row>().FirstOrDefault(x => x.RowIndex == rowIndex);
+            var row = sheetData.Elements<Row>().FirstOrDefault(x => x.RowIndex?.Value == rowIndex);
             if (row != null)
             {
                 return row;

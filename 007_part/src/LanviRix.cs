@@ -75,7 +75,6 @@ class LanviRix
                     {
                         AddFooterFromTo(wdSingleMerge, myDoc);
                     }
-                    myDoc.MainDocumentPart.PutXDocument();
                 }
 
                 // The bytes are taken only after the using block has disposed the document, which
@@ -174,7 +173,7 @@ class LanviRix
         }
 
         IEnumerable<DocumentFormat.OpenXml.Wordprocessing.SectionProperties> sections =
-            mainPart.Document.Body.Elements<DocumentFormat.OpenXml.Wordprocessing.SectionProperties>();
+            mainPart.Document.Body.Descendants<DocumentFormat.OpenXml.Wordprocessing.SectionProperties>();
         foreach (var section in sections)
         {
             section.RemoveAllChildren<FooterReference>();
