@@ -18,9 +18,9 @@ namespace OpenXmlPowerTools
             DocumentByteArray = byteArray;
         }
 
-        public string FileName { get; }
+        internal string FileName { get; }
 
-        public byte[] DocumentByteArray { get; }
+        internal byte[] DocumentByteArray { get; }
     }
 
     /// <summary>One document to take into a built document.</summary>
@@ -32,9 +32,9 @@ namespace OpenXmlPowerTools
             KeepSections = keepSections;
         }
 
-        public WmlDocument WmlDocument { get; }
+        internal WmlDocument WmlDocument { get; }
 
-        public bool KeepSections { get; }
+        internal bool KeepSections { get; }
     }
 
     /// <summary>Builds one .docx from the bodies of several.</summary>
@@ -47,7 +47,7 @@ namespace OpenXmlPowerTools
         /// source gives the document its settings and styles; styles of later sources that it lacks
         /// are added. A source that keeps its sections ends with its own section properties, so
         /// its headers and footers stay with it; one that does not joins the section before it.
-        /// Parts the taken content refers to (headers, footers, images, links) are copied along.
+        /// Parts the taken content refers to (headers, footers, images, links, notes) are copied along.
         /// </summary>
         public static void BuildDocument(List<Source> sources, string fileName)
         {
@@ -67,7 +67,7 @@ namespace OpenXmlPowerTools
                             MainDocumentPart sourceMain = sourceDocument.MainDocumentPart;
                             Dictionary<string, string> ids = new Dictionary<string, string>();
                             List<OpenXmlElement> elements = sourceMain.Document.Body.ChildElements
-                                .Select(x => CarryRelationships(x.CloneNode(true), sourceMain, targetMain, ids)).ToList();
+                                .Select(x => CarryNotes(CarryRelationships(x.CloneNode(true), sourceMain, targetMain, ids), sourceMain, targetMain)).ToList();
                             SectionProperties section = body.Elements<SectionProperties>().LastOrDefault();
                             if (source.KeepSections && elements.OfType<SectionProperties>().Any())
                             {
@@ -140,6 +140,37 @@ namespace OpenXmlPowerTools
             return id;
         }
 
+        private static OpenXmlElement CarryNotes(OpenXmlElement element, MainDocumentPart sourceMain, MainDocumentPart targetMain)
+        {
+            // Footnotes and endnotes the content refers to are copied under new ids.
+            foreach (FootnoteEndnoteReferenceType reference in element.Descendants<FootnoteEndnoteReferenceType>())
+            {
+                OpenXmlCompositeElement sourceNotes = reference is FootnoteReference
+                    ? sourceMain.FootnotesPart?.Footnotes : sourceMain.EndnotesPart?.Endnotes;
+                FootnoteEndnoteType note = sourceNotes?.Elements<FootnoteEndnoteType>().FirstOrDefault(x => x.Id?.Value == reference.Id?.Value);
+                if (note == null)
+                {
+                    continue;
+                }
+                OpenXmlCompositeElement targetNotes;
+                if (reference is FootnoteReference)
+                {
+                    FootnotesPart part = targetMain.FootnotesPart ?? targetMain.AddNewPart<FootnotesPart>();
+                    targetNotes = part.Footnotes ?? (part.Footnotes = new Footnotes());
+                }
+                else
+                {
+                    EndnotesPart part = targetMain.EndnotesPart ?? targetMain.AddNewPart<EndnotesPart>();
+                    targetNotes = part.Endnotes ?? (part.Endnotes = new Endnotes());
+                }
+                FootnoteEndnoteType copy = (FootnoteEndnoteType)note.CloneNode(true);
+                copy.Id = targetNotes.Elements<FootnoteEndnoteType>().Select(x => x.Id?.Value ?? 0).DefaultIfEmpty(0).Max() + 1;
+                targetNotes.Append(copy);
+                reference.Id = copy.Id.Value;
+            }
+            return element;
+        }
+
         private static void CarryStyles(MainDocumentPart sourceMain, MainDocumentPart targetMain)
         {
             if (sourceMain.StyleDefinitionsPart?.Styles == null)
@@ -147,11 +178,11 @@ namespace OpenXmlPowerTools
                 return;
             }
             StyleDefinitionsPart targetStyles = targetMain.StyleDefinitionsPart ?? targetMain.AddNewPart<StyleDefinitionsPart>();
-            targetStyles.Styles = targetStyles.Styles ?? new Styles();
-            HashSet<string> known = new HashSet<string>(targetStyles.Styles.Elements<Style>().Select(x => x.StyleId?.Value));
+            Styles styles = targetStyles.Styles ?? (targetStyles.Styles = new Styles());
+            HashSet<string> known = new HashSet<string>(styles.Elements<Style>().Select(x => x.StyleId?.Value));
             foreach (Style style in sourceMain.StyleDefinitionsPart.Styles.Elements<Style>().Where(x => !known.Contains(x.StyleId?.Value)))
             {
-                targetStyles.Styles.Append(style.CloneNode(true));
+                styles.Append(style.CloneNode(true));
             }
         }
     }
