@@ -24,6 +24,9 @@ static partial class Program
             case "verify-signature": return SignatureExample.Verify(rest);
             case "m4d-compare": return SignatureExample.CompareM4D(rest);
             case "log": return LoggingExample.Log(rest);
+            case "xlsx-cell": return OpenXml.Cell(rest);
+            case "xlsx-setcell": return OpenXml.SetCell(rest);
+            case "pptx-slides": return OpenXml.Slides(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;
