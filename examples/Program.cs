@@ -17,6 +17,8 @@ static partial class Program
         string[] rest = args.Skip(1).ToArray();
         switch (args[0])
         {
+            case "numerator-save": return Numerator.Save(rest);
+            case "numerator-insert": return Numerator.Insert(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;
