@@ -133,12 +133,17 @@ namespace BPMSoft.Core.DB
 					{
 						name += "_" + i;
 					}
-					table.Columns.Add(name, reader.GetFieldType(i));
+					Type type = reader.GetFieldType(i);
+					table.Columns.Add(name, type == typeof(TimeOnly) ? typeof(TimeSpan) : type == typeof(DateOnly) ? typeof(DateTime) : type);
 				}
 				var values = new object[reader.FieldCount];
 				while (reader.Read())
 				{
 					reader.GetValues(values);
+					for (int i = 0; i < values.Length; i++)
+					{
+						values[i] = ValueConverter.FromDatabase(values[i]);
+					}
 					table.Rows.Add(values);
 				}
 			}
@@ -161,7 +166,7 @@ namespace BPMSoft.Core.DB
 		{
 			using (NpgsqlCommand command = CreateCommand(dbExecutor))
 			{
-				return ValueConverter.Convert<T>(command.ExecuteScalar());
+				return ValueConverter.Convert<T>(ValueConverter.FromDatabase(command.ExecuteScalar()));
 			}
 		}
 
@@ -257,6 +262,22 @@ namespace BPMSoft.Core.DB
 
 	internal static class ValueConverter
 	{
+		/// <summary>
+		/// Dates are read as DateTime and times of day as TimeSpan.
+		/// </summary>
+		public static object FromDatabase(object value)
+		{
+			switch (value)
+			{
+				case DateOnly date:
+					return date.ToDateTime(TimeOnly.MinValue);
+				case TimeOnly time:
+					return time.ToTimeSpan();
+				default:
+					return value;
+			}
+		}
+
 		public static T Convert<T>(object value)
 		{
 			if (value == null || value is DBNull)
