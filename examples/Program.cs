@@ -27,6 +27,8 @@ static partial class Program
             case "xlsx-cell": return OpenXml.Cell(rest);
             case "xlsx-setcell": return OpenXml.SetCell(rest);
             case "pptx-slides": return OpenXml.Slides(rest);
+            case "numerator-save": return Numerator.Save(rest);
+            case "numerator-insert": return Numerator.Insert(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;
