@@ -24,6 +24,8 @@ static partial class Program
             case "verify-signature": return SignatureExample.Verify(rest);
             case "m4d-compare": return SignatureExample.CompareM4D(rest);
             case "log": return LoggingExample.Log(rest);
+            case "approval-sequential": return ApprovalExample.Sequential(rest);
+            case "approval-parallel": return ApprovalExample.Parallel(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;

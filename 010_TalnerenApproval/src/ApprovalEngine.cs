@@ -472,7 +472,7 @@ namespace Talneren.Approval
 				{
 					List<string> comments = GetAllComments((ILogicalElement)element.Outputs[0].End);
 					// With two or more rejections each comment is joined with a leading newline,
-					// e.g. "\na\nb"; with one, the caller's comment is kept.
+					// e.g. "\na\nb"; with one, that rejection's comment is kept.
 					if (comments.Count > 1)
 					{
 						comment = "";
@@ -480,6 +480,10 @@ namespace Talneren.Approval
 						{
 							comment = comment + "\n" + c;
 						}
+					}
+					else if (comments.Count == 1)
+					{
+						comment = comments[0];
 					}
 				}
 			}

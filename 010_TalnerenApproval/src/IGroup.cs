@@ -1,0 +1,9 @@
+namespace Talneren.Approval
+{
+    /// <summary>
+    /// Group of participants an approval element may be given to.
+    /// </summary>
+    public interface IGroup : IEntity
+    {
+    }
+}
