@@ -29,6 +29,8 @@ static partial class Program
             case "pptx-slides": return OpenXml.Slides(rest);
             case "numerator-save": return Numerator.Save(rest);
             case "numerator-insert": return Numerator.Insert(rest);
+            case "approval-sequential": return ApprovalExample.Sequential(rest);
+            case "approval-parallel": return ApprovalExample.Parallel(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;
