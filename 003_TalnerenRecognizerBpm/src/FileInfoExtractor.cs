@@ -42,7 +42,7 @@ namespace Talneren.Recognizer.Bpm
             var textProcessor = new TextProcessor(rules);
             var infoExtractor = new InfoExtractor(_extractors, textProcessor);
 
-            return infoExtractor.GetInfo(new File(fileName, stream));
+            return infoExtractor.GetInfo(new Talneren.Recognizer.Core.File(fileName, stream));
         }
 
         private IList<LookupValue> GetDocumentTypes()

@@ -40,6 +40,8 @@ namespace Talneren.Calendar.Core
     public enum TypeOfDay
     {
         Work,
-        Off
+        Off,
+        WorkDayWithSpecificWorkTime = Work,
+        Weekend = Off
     }
 }

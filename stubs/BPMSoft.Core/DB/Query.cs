@@ -133,12 +133,25 @@ namespace BPMSoft.Core.DB
 					{
 						name += "_" + i;
 					}
-					table.Columns.Add(name, reader.GetFieldType(i));
+					// date and time columns are read as DateTime and TimeSpan, as the parts expect.
+					Type type = reader.GetFieldType(i);
+					table.Columns.Add(name, type == typeof(DateOnly) ? typeof(DateTime) : type == typeof(TimeOnly) ? typeof(TimeSpan) : type);
 				}
 				var values = new object[reader.FieldCount];
 				while (reader.Read())
 				{
 					reader.GetValues(values);
+					for (int i = 0; i < values.Length; i++)
+					{
+						if (values[i] is DateOnly date)
+						{
+							values[i] = date.ToDateTime(TimeOnly.MinValue);
+						}
+						else if (values[i] is TimeOnly time)
+						{
+							values[i] = time.ToTimeSpan();
+						}
+					}
 					table.Rows.Add(values);
 				}
 			}
