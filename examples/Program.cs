@@ -24,6 +24,11 @@ static partial class Program
             case "verify-signature": return SignatureExample.Verify(rest);
             case "m4d-compare": return SignatureExample.CompareM4D(rest);
             case "log": return LoggingExample.Log(rest);
+            case "calendar-add-hours": return CalendarExample.AddHours(rest);
+            case "calendar-copy": return CalendarExample.Copy(rest);
+            case "calendar-save": return CalendarExample.Save(rest);
+            case "user-in-role": return CalendarExample.UserInRole(rest);
+            case "recognize-upload": return RecognizerBpm.Recognize(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;

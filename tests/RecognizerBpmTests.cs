@@ -25,12 +25,12 @@ public class RecognizerBpmTests
     [Fact]
     public void DocxNamingKnownCompanyAndTypeGivesBothFacts()
     {
-        // Unique names, so other tests' rows match neither.
+        // Names starting with a fresh tag, so other rows' names match neither.
         string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-        Guid account = Row("Account", "ООО Ромашка-" + tag);
-        Guid type = Row("DocumentType", "Соглашение-" + tag);
+        Guid account = Row("Account", "ООО " + tag + "-Трейд");
+        Guid type = Row("DocumentType", tag + "-Соглашение");
         IDictionary<string, object> facts = new FileInfoExtractor(_uc).GetInfo("scan.docx",
-            RecognizerTests.Docx("соглашение-" + tag + " о поставке", "между ООО Ромашка-" + tag + " и покупателем"));
+            RecognizerTests.Docx(tag + "-соглашение о поставке", "между ООО " + tag + "-Трейд и покупателем"));
         Assert.Equal(account, ((LookupValue)facts["Account"]).Id);
         Assert.Equal(type, ((LookupValue)facts["Type"]).Id);
     }
