@@ -31,6 +31,11 @@ static partial class Program
             case "numerator-insert": return Numerator.Insert(rest);
             case "approval-sequential": return ApprovalExample.Sequential(rest);
             case "approval-parallel": return ApprovalExample.Parallel(rest);
+            case "calendar-add-hours": return CalendarExample.AddHours(rest);
+            case "calendar-copy": return CalendarExample.Copy(rest);
+            case "calendar-save": return CalendarExample.Save(rest);
+            case "user-in-role": return CalendarExample.UserInRole(rest);
+            case "recognize-upload": return RecognizerBpm.Recognize(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;
