@@ -25,7 +25,7 @@ namespace Talneren.Search
     /// Sets up, removes and queries database full-text indexing over a section's file table, with
     /// separate SQL for SQL Server and PostgreSQL.
     /// </summary>
-    public class BpmFullTextSearchEngine
+    public class BpmFullTextSearchEngine : ISearchEngine
     {
         public BpmFullTextSearchEngine(UserConnection userConnection) => _userConnection = userConnection;
 
