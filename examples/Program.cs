@@ -24,6 +24,9 @@ static partial class Program
             case "verify-signature": return SignatureExample.Verify(rest);
             case "m4d-compare": return SignatureExample.CompareM4D(rest);
             case "log": return LoggingExample.Log(rest);
+            case "search-attach": return SearchExample.Attach(rest);
+            case "search-settings": return SearchExample.SaveSettings(rest);
+            case "search": return SearchExample.Search(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;
