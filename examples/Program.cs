@@ -36,6 +36,9 @@ static partial class Program
             case "calendar-save": return CalendarExample.Save(rest);
             case "user-in-role": return CalendarExample.UserInRole(rest);
             case "recognize-upload": return RecognizerBpm.Recognize(rest);
+            case "search-attach": return SearchExample.Attach(rest);
+            case "search-settings": return SearchExample.SaveSettings(rest);
+            case "search": return SearchExample.Search(rest);
             default:
                 Console.Error.WriteLine("unknown subcommand: " + args[0]);
                 return 1;
