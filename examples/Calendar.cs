@@ -13,16 +13,6 @@ using Talneren.Calendar.Core;
 /// </summary>
 static class CalendarExample
 {
-    private static UserConnection Connect()
-    {
-        string connectionString = Environment.GetEnvironmentVariable("TALNEREN_DB");
-        if (string.IsNullOrEmpty(connectionString))
-        {
-            throw new InvalidOperationException("set TALNEREN_DB to the PostgreSQL connection string");
-        }
-        return new UserConnection(connectionString);
-    }
-
     /// <summary>
     /// calendar-add-hours &lt;calendar id&gt; &lt;start&gt; &lt;hours&gt;: loads the calendar and prints the
     /// date the work hours end.
@@ -34,7 +24,7 @@ static class CalendarExample
             Console.Error.WriteLine("usage: calendar-add-hours <calendar id> <start, e.g. \"2025-01-10 16:00\"> <hours>");
             return 1;
         }
-        ICalendar calendar = new CalendarStorage(Connect()).Load(Guid.Parse(args[0]));
+        ICalendar calendar = new CalendarStorage(Program.Connect()).Load(Guid.Parse(args[0]));
         DateTime end = new CalendarUtils(calendar).AddWorkHours(DateTime.Parse(args[1], CultureInfo.InvariantCulture),
             double.Parse(args[2], CultureInfo.InvariantCulture));
         Console.WriteLine(end.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
@@ -52,7 +42,7 @@ static class CalendarExample
             Console.Error.WriteLine("usage: calendar-copy <source calendar id> <target calendar id>");
             return 1;
         }
-        var storage = new CalendarStorage(Connect());
+        var storage = new CalendarStorage(Program.Connect());
         storage.CopyCalendar(storage.Load(Guid.Parse(args[0])), new Talneren.Calendar.BpmCrm.Calendar(Guid.Parse(args[1])));
         ICalendar target = storage.Load(Guid.Parse(args[1]));
         foreach (IDayInCalendar day in target.Days.OrderBy(d => d.DayOfWeek))
@@ -82,7 +72,7 @@ static class CalendarExample
             Console.Error.WriteLine("usage: calendar-save <name> <user or role id>");
             return 1;
         }
-        UserConnection uc = Connect();
+        UserConnection uc = Program.Connect();
         Entity calendar = uc.EntitySchemaManager.GetInstanceByName("Calendar").CreateEntity(uc);
         calendar.SetColumnValue("Name", args[0]);
         calendar.SetColumnValue("UserId", Guid.Parse(args[1]));
@@ -112,7 +102,7 @@ static class CalendarExample
             Console.Error.WriteLine("usage: user-in-role <user id> <role id>");
             return 1;
         }
-        UserConnection uc = Connect();
+        UserConnection uc = Program.Connect();
         Entity userInRole = uc.EntitySchemaManager.GetInstanceByName("SysUserInRole").CreateEntity(uc);
         userInRole.SetColumnValue("SysUserId", Guid.Parse(args[0]));
         userInRole.SetColumnValue("SysRoleId", Guid.Parse(args[1]));

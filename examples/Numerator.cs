@@ -9,16 +9,6 @@ using Talneren.Numerator.BpmOnline;
 /// </summary>
 static class Numerator
 {
-    private static UserConnection Connect()
-    {
-        string connectionString = Environment.GetEnvironmentVariable("TALNEREN_DB");
-        if (string.IsNullOrEmpty(connectionString))
-        {
-            throw new InvalidOperationException("set TALNEREN_DB to the PostgreSQL connection string");
-        }
-        return new UserConnection(connectionString);
-    }
-
     /// <summary>
     /// numerator-save &lt;schema&gt; &lt;settings.json&gt;: saves the schema's numerator settings.
     /// </summary>
@@ -29,7 +19,7 @@ static class Numerator
             Console.Error.WriteLine("usage: numerator-save <schema> <settings.json>");
             return 1;
         }
-        NumeratorSettingStorage.SaveSettings(args[0], File.ReadAllText(args[1]), Connect());
+        NumeratorSettingStorage.SaveSettings(args[0], File.ReadAllText(args[1]), Program.Connect());
         Console.WriteLine("saved numerator settings of " + args[0]);
         return 0;
     }
@@ -45,7 +35,7 @@ static class Numerator
             Console.Error.WriteLine("usage: numerator-insert <schema> [Column=Value ...]");
             return 1;
         }
-        UserConnection userConnection = Connect();
+        UserConnection userConnection = Program.Connect();
         EntitySchema schema = userConnection.EntitySchemaManager.GetInstanceByName(args[0]);
         BPMSoft.Core.Entities.Entity entity = schema.CreateEntity(userConnection);
         for (int i = 1; i < args.Length; i++)

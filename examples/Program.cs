@@ -44,4 +44,17 @@ static partial class Program
                 return 1;
         }
     }
+
+    /// <summary>
+    /// The host's connection to the platform database named by the TALNEREN_DB setting.
+    /// </summary>
+    internal static BPMSoft.Core.UserConnection Connect()
+    {
+        string connectionString = Environment.GetEnvironmentVariable("TALNEREN_DB");
+        if (string.IsNullOrEmpty(connectionString))
+        {
+            throw new InvalidOperationException("set TALNEREN_DB to the PostgreSQL connection string");
+        }
+        return new BPMSoft.Core.UserConnection(connectionString);
+    }
 }

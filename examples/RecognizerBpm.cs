@@ -21,14 +21,9 @@ static class RecognizerBpm
             Console.Error.WriteLine("usage: recognize-upload <file.docx>");
             return 1;
         }
-        string connectionString = Environment.GetEnvironmentVariable("TALNEREN_DB");
-        if (string.IsNullOrEmpty(connectionString))
-        {
-            throw new InvalidOperationException("set TALNEREN_DB to the PostgreSQL connection string");
-        }
         using (var stream = System.IO.File.OpenRead(args[0]))
         {
-            IDictionary<string, object> facts = new FileInfoExtractor(new UserConnection(connectionString)).GetInfo(Path.GetFileName(args[0]), stream);
+            IDictionary<string, object> facts = new FileInfoExtractor(Program.Connect()).GetInfo(Path.GetFileName(args[0]), stream);
             foreach (var fact in facts)
             {
                 var value = (LookupValue)fact.Value;

@@ -11,16 +11,6 @@ using Talneren.Search;
 /// </summary>
 static class SearchExample
 {
-    private static UserConnection Connect()
-    {
-        string connectionString = Environment.GetEnvironmentVariable("TALNEREN_DB");
-        if (string.IsNullOrEmpty(connectionString))
-        {
-            throw new InvalidOperationException("set TALNEREN_DB to the PostgreSQL connection string");
-        }
-        return new UserConnection(connectionString);
-    }
-
     /// <summary>
     /// search-attach &lt;section&gt; &lt;record name&gt; &lt;file&gt;: adds a section record with the
     /// file attached, as an upload does, and hands the file to the engine for its text.
@@ -32,7 +22,7 @@ static class SearchExample
             Console.Error.WriteLine("usage: search-attach <section> <record name> <file>");
             return 1;
         }
-        UserConnection userConnection = Connect();
+        UserConnection userConnection = Program.Connect();
         string fileTable = args[0] == "Lead" ? "FileLead" : args[0] + "File";
         Guid recordId = Guid.NewGuid();
         Guid fileId = Guid.NewGuid();
@@ -60,7 +50,7 @@ static class SearchExample
             Console.Error.WriteLine("usage: search-settings <section> <settings.json>");
             return 1;
         }
-        SearchSettingStorage.SaveSettings(args[0], File.ReadAllText(args[1]), Connect());
+        SearchSettingStorage.SaveSettings(args[0], File.ReadAllText(args[1]), Program.Connect());
         Console.WriteLine("saved search settings of " + args[0]);
         return 0;
     }
@@ -77,7 +67,7 @@ static class SearchExample
             return 1;
         }
         int count = args.Length == 3 ? int.Parse(args[2]) : 10;
-        SearchResult result = new BpmFullTextSearchEngine(Connect()).Search(args[0], args[1], count);
+        SearchResult result = new BpmFullTextSearchEngine(Program.Connect()).Search(args[0], args[1], count);
         Console.WriteLine(JsonConvert.SerializeObject(GlobalSearchResultConverter.Convert(result), Formatting.Indented));
         Console.WriteLine(JsonConvert.SerializeObject(GlobalSearchResultConverter.GetGroupedSections(result, args[1]), Formatting.Indented));
         return 0;

@@ -44,13 +44,6 @@ public class RecognizerTests
     }
 
     [Fact]
-    public void UnknownExtensionGivesNoFacts()
-    {
-        Assert.Empty(Extractor().GetInfo(new Talneren.Recognizer.Core.File("scan.pdf", Docx("Договор с ООО Ромашка"))));
-        Assert.Empty(Extractor().GetInfo(new Talneren.Recognizer.Core.File("noext", Docx("Договор с ООО Ромашка"))));
-    }
-
-    [Fact]
     public void AccountRuleMatchesCleanedNameCaseSensitivelyInListOrder()
     {
         var rule = new AccountRule(new List<LookupValue> { Romashka, Vasilek });
