@@ -115,8 +115,16 @@ static class CalendarExample
 
     private static void PrintContact(UserConnection uc, Guid contactId)
     {
-        string name = new Select(uc).Column("Name").From("Contact").Where("Id").IsEqual(Column.Parameter(contactId)).ExecuteScalar<string>();
-        Guid calendarId = new Select(uc).Column("CalendarId").From("Contact").Where("Id").IsEqual(Column.Parameter(contactId)).ExecuteScalar<Guid>();
+        string name;
+        Guid calendarId;
+        var select = new Select(uc).Column("Name").Column("CalendarId").From("Contact").Where("Id").IsEqual(Column.Parameter(contactId));
+        using (var dbExecutor = uc.EnsureDBConnection())
+        using (IDataReader reader = select.ExecuteReader(dbExecutor))
+        {
+            reader.Read();
+            name = reader.GetString(0);
+            calendarId = reader.IsDBNull(1) ? Guid.Empty : reader.GetGuid(1);
+        }
         string calendar = new Select(uc).Column("Name").From("Calendar").Where("Id").IsEqual(Column.Parameter(calendarId)).ExecuteScalar<string>();
         Console.WriteLine("contact {0} ({1}): {2}", name, contactId, calendarId == Guid.Empty ? "no calendar" : calendar + " (" + calendarId + ")");
     }
