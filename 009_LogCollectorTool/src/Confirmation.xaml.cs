@@ -257,8 +257,8 @@ namespace LogCollectorTool
                 // The token fetch runs for every path that reaches here, including non-"cct"
                 // sources. The statuses checked below are the only ones given their own handling;
                 // any other status falls into the final else, which reports an error and closes.
-                var nglWrapper = new NGLLibWrapper();
-                var status = nglWrapper.getAccessToken();
+                var nglWrapper = new IMSLibWrapper();
+                var status = nglWrapper.checkSignInUser();
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Status | " + status);
                 if (status == LCT_STATUS.LCT_DLL_NOT_SIGNED || status == LCT_STATUS.LCT_DLL_INVALID_SIGNATURE)
                 {
