@@ -100,6 +100,15 @@ public class CalendarTests
     }
 
     [Fact]
+    public void StartBeforeOpeningTakesEarliestPeriodWhateverTheRowOrder()
+    {
+        Guid calendarId = Row("Calendar", ("Name", "Test"));
+        Day(calendarId, "424E49A3-1DB9-47CB-95D2-6AF06F64614F", WorkDayType, 14, 18, 9, 13);
+        ICalendar calendar = new CalendarStorage(_uc).Load(calendarId);
+        Assert.Equal(At("2025-01-13 11:00"), new CalendarUtils(calendar).AddWorkHours(At("2025-01-13 07:00"), 2));
+    }
+
+    [Fact]
     public void CopyGivesTargetSameDaysAndIntervals()
     {
         var storage = new CalendarStorage(_uc);

@@ -83,7 +83,7 @@ namespace Talneren.Calendar.Core
                             if(workDaySchedule != null)
                                 return new WorkPeriod(date.Date.Add(workDaySchedule.Start), date.Date.Add(workDaySchedule.End));
 
-                            workDaySchedule = workDay.WorkPeriods.FirstOrDefault(p => p.Start >= date.TimeOfDay);
+                            workDaySchedule = workDay.WorkPeriods.OrderBy(p => p.Start).FirstOrDefault(p => p.Start >= date.TimeOfDay);
                             if (workDaySchedule != null)
                                 return new WorkPeriod(date.Date.Add(workDaySchedule.Start), date.Date.Add(workDaySchedule.End));
                         }
