@@ -16,7 +16,7 @@ static class ApprovalExample
             Console.Error.WriteLine("usage: approval-sequential <decision> [<decision> ...]  (approve, approve:<comment>, reject:<comment>; one per step)");
             return 1;
         }
-        var document = new MemoryDocument("DOC-1", new MemoryEntity(Guid.NewGuid(), "Author"));
+        var document = new MemoryDocument("DOC-1", new MemoryEntity(Guid.NewGuid()));
         StartNode start = MemoryRoute.Sequential(document, args.Length);
         return Run(document, start, args);
     }
@@ -30,7 +30,7 @@ static class ApprovalExample
             Console.Error.WriteLine("usage: approval-parallel [--wait-all] <decision> <decision> [...] <decision for Final>  (two or more parallel elements, then Final)");
             return 1;
         }
-        var document = new MemoryDocument("DOC-1", new MemoryEntity(Guid.NewGuid(), "Author"));
+        var document = new MemoryDocument("DOC-1", new MemoryEntity(Guid.NewGuid()));
         StartNode start = MemoryRoute.Parallel(document, decisions.Length - 1, waitAll);
         return Run(document, start, decisions);
     }

@@ -8,21 +8,18 @@ using Talneren.Approval;
 // elements, activities, history and feed kept in memory. The tests use these too.
 
 /// <summary>
-/// A contact, group or role: only its identity and a name to print.
+/// A contact, group or role: only its identity.
 /// </summary>
 public class MemoryEntity : IContact, IGroup, IRole
 {
-    public static readonly MemoryEntity None = new MemoryEntity(Guid.Empty, "");
+    public static readonly MemoryEntity None = new MemoryEntity(Guid.Empty);
 
-    public MemoryEntity(Guid id, string name)
+    public MemoryEntity(Guid id)
     {
         Id = id;
-        Name = name;
     }
 
     public Guid Id { get; }
-
-    public string Name { get; }
 }
 
 /// <summary>
@@ -36,7 +33,6 @@ public class MemoryDocument : IDocument
         Number = number;
         Owner = owner;
         Status = DocumentStatus.Draft;
-        Date = DateTime.UtcNow;
     }
 
     public Guid Id { get; }
@@ -154,14 +150,13 @@ public class MemoryApprovalElement : IApprovalElement
 /// </summary>
 public class MemoryActivity : Entity, IActivity
 {
-    public MemoryActivity(IDocument document, IApprovalElement approvalElement, IContact owner, string title, string comment)
+    public MemoryActivity(IDocument document, IApprovalElement approvalElement, IContact owner, string comment)
         : base(null, null)
     {
         Id = Guid.NewGuid();
         Document = document;
         ApprovalElement = approvalElement;
         Owner = owner;
-        Title = title;
         Comment = comment;
     }
 
@@ -172,8 +167,6 @@ public class MemoryActivity : Entity, IActivity
     public IDocument Document { get; }
 
     public IContact Owner { get; }
-
-    public string Title { get; }
 
     public string Comment { get; }
 
@@ -202,7 +195,7 @@ public class MemoryActivityFactory : IActivityFactory
     /// </summary>
     public ICollection<Entity> CreateRouteActivities(IApprovalElement element, bool isProcces)
     {
-        var activity = new MemoryActivity(_document, element, element.Contact, element.Title, "");
+        var activity = new MemoryActivity(_document, element, element.Contact, "");
         _document.Activities.Add(activity);
         return new List<Entity> { activity };
     }
@@ -212,7 +205,7 @@ public class MemoryActivityFactory : IActivityFactory
     /// </summary>
     public IActivity CreateToWorkActivity(string comment)
     {
-        var activity = new MemoryActivity(_document, null, _document.Owner, "To work: " + _document.Number, comment);
+        var activity = new MemoryActivity(_document, null, _document.Owner, comment);
         _document.Activities.Add(activity);
         return activity;
     }
@@ -231,10 +224,6 @@ public class MemoryHistoryRecord
     public int Cycle { get; set; }
 
     public string Title { get; set; }
-
-    public ApprovalStatus Status { get; set; }
-
-    public string Comment { get; set; }
 }
 
 /// <summary>
@@ -259,7 +248,7 @@ public class MemoryApprovalHistoryUtils : IApprovalHistoryUtils
     {
         foreach (MemoryApprovalElement e in _document.Elements)
         {
-            _document.History.Add(new MemoryHistoryRecord { Cycle = cycle, Title = e.Title, Status = e.Status, Comment = e.Comment });
+            _document.History.Add(new MemoryHistoryRecord { Cycle = cycle, Title = e.Title });
         }
     }
 
@@ -389,7 +378,7 @@ public static class MemoryRoute
 
     private static MemoryApprovalElement NewElement(MemoryDocument document, string title, int index)
     {
-        var element = new MemoryApprovalElement(document, title, new MemoryEntity(Guid.NewGuid(), "Approver of " + title), index);
+        var element = new MemoryApprovalElement(document, title, new MemoryEntity(Guid.NewGuid()), index);
         element.Save();
         return element;
     }

@@ -121,7 +121,11 @@ static class CalendarExample
         using (var dbExecutor = uc.EnsureDBConnection())
         using (IDataReader reader = select.ExecuteReader(dbExecutor))
         {
-            reader.Read();
+            if (!reader.Read())
+            {
+                Console.WriteLine("no contact");
+                return;
+            }
             name = reader.GetString(0);
             calendarId = reader.IsDBNull(1) ? Guid.Empty : reader.GetGuid(1);
         }

@@ -7,7 +7,7 @@ using Talneren.Numerator.BpmOnline;
 /// <summary>
 /// Plays the host platform for the numerator (parts 004 + 014) on the database named by TALNEREN_DB.
 /// </summary>
-static class Numerator
+static class NumeratorExample
 {
     /// <summary>
     /// numerator-save &lt;schema&gt; &lt;settings.json&gt;: saves the schema's numerator settings.

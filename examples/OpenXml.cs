@@ -8,7 +8,7 @@ using OpenXmlPowerTools;
 using Quatemex.OpenXml;
 
 /// <summary>Part 001: cells of a workbook and slides of a presentation.</summary>
-static class OpenXml
+static class OpenXmlExample
 {
     /// <summary>xlsx-cell book.xlsx sheet row column-letters value: gets or creates the cell and writes the value.</summary>
     public static int Cell(string[] args)

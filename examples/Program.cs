@@ -17,25 +17,25 @@ static partial class Program
         string[] rest = args.Skip(1).ToArray();
         switch (args[0])
         {
-            case "recognize": return RecognizerCore.Recognize(rest);
+            case "recognize": return RecognizerCoreExample.Recognize(rest);
             case "bookmarks": return WordUtilExample.BookMarks(rest);
             case "url": return WordUtilExample.Url(rest);
             case "upload-result": return UploadResultExample.Read(rest);
             case "verify-signature": return SignatureExample.Verify(rest);
             case "m4d-compare": return SignatureExample.CompareM4D(rest);
             case "log": return LoggingExample.Log(rest);
-            case "xlsx-cell": return OpenXml.Cell(rest);
-            case "xlsx-setcell": return OpenXml.SetCell(rest);
-            case "pptx-slides": return OpenXml.Slides(rest);
-            case "numerator-save": return Numerator.Save(rest);
-            case "numerator-insert": return Numerator.Insert(rest);
+            case "xlsx-cell": return OpenXmlExample.Cell(rest);
+            case "xlsx-setcell": return OpenXmlExample.SetCell(rest);
+            case "pptx-slides": return OpenXmlExample.Slides(rest);
+            case "numerator-save": return NumeratorExample.Save(rest);
+            case "numerator-insert": return NumeratorExample.Insert(rest);
             case "approval-sequential": return ApprovalExample.Sequential(rest);
             case "approval-parallel": return ApprovalExample.Parallel(rest);
             case "calendar-add-hours": return CalendarExample.AddHours(rest);
             case "calendar-copy": return CalendarExample.Copy(rest);
             case "calendar-save": return CalendarExample.Save(rest);
             case "user-in-role": return CalendarExample.UserInRole(rest);
-            case "recognize-upload": return RecognizerBpm.Recognize(rest);
+            case "recognize-upload": return RecognizerBpmExample.Recognize(rest);
             case "search-attach": return SearchExample.Attach(rest);
             case "search-settings": return SearchExample.SaveSettings(rest);
             case "search": return SearchExample.Search(rest);

@@ -9,7 +9,7 @@ using Talneren.Recognizer.Core;
 /// Plays the host platform on a file upload for the recognizer (part 003 with 002): the facts are
 /// matched against the Account and DocumentType rows of the database named by TALNEREN_DB.
 /// </summary>
-static class RecognizerBpm
+static class RecognizerBpmExample
 {
     /// <summary>
     /// recognize-upload &lt;file&gt;: prints the recognized company and document type.

@@ -9,7 +9,7 @@ using Talneren.Recognizer.Core.Rules;
 /// <summary>
 /// recognize &lt;file&gt; &lt;companies, ';'-separated&gt; &lt;document types, ';'-separated&gt;
 /// </summary>
-static class RecognizerCore
+static class RecognizerCoreExample
 {
     public static int Recognize(string[] args)
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 public class ApprovalTests
 {
-    private readonly MemoryDocument _document = new MemoryDocument("DOC-1", new MemoryEntity(Guid.NewGuid(), "Author"));
+    private readonly MemoryDocument _document = new MemoryDocument("DOC-1", new MemoryEntity(Guid.NewGuid()));
     private readonly MemorySocialUtils _socialUtils = new MemorySocialUtils();
     private readonly ApprovalEngine _engine;
     private List<MemoryApprovalElement> _elements;

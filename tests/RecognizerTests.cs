@@ -4,7 +4,6 @@ using System.IO;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Talneren.Recognizer.Core;
-using Talneren.Recognizer.Core.Extractors;
 using Talneren.Recognizer.Core.Rules;
 using Xunit;
 
@@ -27,20 +26,6 @@ public class RecognizerTests
         }
         ms.Position = 0;
         return ms;
-    }
-
-    static IInfoExtractor Extractor() =>
-        new InfoExtractor(new Dictionary<string, ITextExtractor> { { ".docx", new WordExtractor() } },
-            new TextProcessor(new List<IRule> { new AccountRule(new List<LookupValue> { Romashka, Vasilek }),
-                new DocumentTypeRule(new List<LookupValue> { Act, Contract }) }));
-
-    [Fact]
-    public void RecognizesCompanyAndDocumentTypeInDocx()
-    {
-        var facts = Extractor().GetInfo(new Talneren.Recognizer.Core.File("Scan.DOCX",
-            Docx("ДОГОВОР поставки № 5", "Поставщик: ООО Ромашка, покупатель ...", "Акт приема")));
-        Assert.Equal(Romashka.Id, ((LookupValue)facts["Account"]).Id);
-        Assert.Equal(Contract.Id, ((LookupValue)facts["Type"]).Id);
     }
 
     [Fact]

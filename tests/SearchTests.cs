@@ -9,6 +9,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Npgsql;
 using Talneren.Search;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
@@ -40,12 +41,24 @@ public class SearchTests : IDisposable
     public void Dispose()
     {
         SaveSettings(false);
-        new CustomQuery(_uc, "DELETE FROM \"SmrSearchSettings\" WHERE \"Name\" = '" + _section + "'").Execute();
+        Scalar("DELETE FROM \"SmrSearchSettings\" WHERE \"Name\" = $1", _section);
         Sql($"DROP TABLE \"{_section}File\"");
         Sql($"DROP TABLE \"{_section}\"");
     }
 
     private void Sql(string text) => new CustomQuery(_uc, text).Execute();
+
+    private static object Scalar(string text, params object[] values)
+    {
+        using var connection = new NpgsqlConnection(Environment.GetEnvironmentVariable("TALNEREN_DB"));
+        connection.Open();
+        using var command = new NpgsqlCommand(text, connection);
+        foreach (object value in values)
+        {
+            command.Parameters.Add(new NpgsqlParameter { Value = value });
+        }
+        return command.ExecuteScalar();
+    }
 
     private void SaveSettings(bool isEnabled, string languageCode = "1033") =>
         SearchSettingStorage.SaveSettings(_section, JsonConvert.SerializeObject(new SearchSettings
@@ -64,8 +77,7 @@ public class SearchTests : IDisposable
         new BpmFullTextSearchEngine(_uc).Search(word, _section, 100).Results.Where(r => r.SchemaName == _section).ToList();
 
     private string ColumnNames() =>
-        new CustomQuery(_uc, "SELECT string_agg(column_name, ',') FROM information_schema.columns WHERE table_name = '" + _section + "File'")
-            .ExecuteScalar<string>();
+        (string)Scalar("SELECT string_agg(column_name, ',') FROM information_schema.columns WHERE table_name = $1", _section + "File");
 
     private static byte[] Xlsx(params string[] sharedStrings)
     {
@@ -141,8 +153,8 @@ public class SearchTests : IDisposable
 
         SaveSettings(false);
         Assert.Empty(ColumnNames().Split(',').Intersect(new[] { "Text", "Extention" }));
-        Assert.Equal(0, new CustomQuery(_uc, "SELECT (SELECT count(*) FROM pg_trigger WHERE tgname = 'AddSearchIndex" + _section +
-            "File') + (SELECT count(*) FROM pg_ts_dict WHERE dictname = '" + _section + "FileFTDictionary')").ExecuteScalar<int>());
+        Assert.Equal(0L, Scalar("SELECT (SELECT count(*) FROM pg_trigger WHERE tgname = $1) + (SELECT count(*) FROM pg_ts_dict WHERE dictname = $2)",
+            "AddSearchIndex" + _section + "File", _section + "FileFTDictionary"));
         Assert.Empty(Search("gooseberries"));
 
         SaveSettings(true);

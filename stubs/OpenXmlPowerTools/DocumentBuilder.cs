@@ -14,11 +14,8 @@ namespace OpenXmlPowerTools
     {
         public WmlDocument(string fileName, byte[] byteArray)
         {
-            FileName = fileName;
             DocumentByteArray = byteArray;
         }
-
-        internal string FileName { get; }
 
         internal byte[] DocumentByteArray { get; }
     }

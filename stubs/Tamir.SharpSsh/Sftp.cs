@@ -41,18 +41,10 @@ namespace Tamir.SharpSsh
             {
                 toFilePath = Path.Combine(toFilePath, Path.GetFileName(fromFilePath));
             }
-            try
-            {
-                using (FileStream output = File.Create(toFilePath))
-                {
-                    client.DownloadFile(fromFilePath, output);
-                }
-            }
-            catch
-            {
-                File.Delete(toFilePath);
-                throw;
-            }
+            // Read in full first, so a failed download leaves the local file as it was.
+            var data = new MemoryStream();
+            client.DownloadFile(fromFilePath, data);
+            File.WriteAllBytes(toFilePath, data.ToArray());
         }
 
         public override void Close()

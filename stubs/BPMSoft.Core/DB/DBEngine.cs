@@ -3,8 +3,6 @@ namespace BPMSoft.Core.DB
 {
 	public enum DBEngineType
 	{
-		MSSql,
-		Oracle,
 		PostgreSql
 	}
 

@@ -33,12 +33,6 @@ namespace BPMSoft.Core.DB
 			_transaction = null;
 		}
 
-		public void RollbackTransaction()
-		{
-			_transaction.Rollback();
-			_transaction = null;
-		}
-
 		internal NpgsqlCommand CreateCommand(string sqlText)
 		{
 			return new NpgsqlCommand(sqlText, Connection, _transaction);

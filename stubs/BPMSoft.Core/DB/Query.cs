@@ -26,7 +26,7 @@ namespace BPMSoft.Core.DB
 		public UserConnection UserConnection { get; }
 
 		/// <summary>
-		/// When set, GetSqlText writes the parameter values into the text as literals.
+		/// Changes nothing here: GetSqlText always gives the text with its placeholders.
 		/// </summary>
 		public bool BuildParametersAsValue { get; set; }
 
@@ -71,15 +71,8 @@ namespace BPMSoft.Core.DB
 		public string GetSqlText()
 		{
 			var sb = new StringBuilder();
-			if (BuildParametersAsValue)
-			{
-				BuildSql(sb, p => ToLiteral(p.Value));
-			}
-			else
-			{
-				int i = 0;
-				BuildSql(sb, p => "@P" + (++i));
-			}
+			int i = 0;
+			BuildSql(sb, p => "@P" + (++i));
 			return sb.ToString();
 		}
 
@@ -128,13 +121,8 @@ namespace BPMSoft.Core.DB
 			{
 				for (int i = 0; i < reader.FieldCount; i++)
 				{
-					string name = reader.GetName(i);
-					while (table.Columns.Contains(name))
-					{
-						name += "_" + i;
-					}
 					Type type = reader.GetFieldType(i);
-					table.Columns.Add(name, type == typeof(TimeOnly) ? typeof(TimeSpan) : type == typeof(DateOnly) ? typeof(DateTime) : type);
+					table.Columns.Add(reader.GetName(i), type == typeof(TimeOnly) ? typeof(TimeSpan) : type == typeof(DateOnly) ? typeof(DateTime) : type);
 				}
 				var values = new object[reader.FieldCount];
 				while (reader.Read())
@@ -157,13 +145,6 @@ namespace BPMSoft.Core.DB
 		public T ExecuteScalar<T>()
 		{
 			using (DBExecutor dbExecutor = UserConnection.EnsureDBConnection())
-			{
-				return ExecuteScalar<T>(dbExecutor);
-			}
-		}
-
-		public T ExecuteScalar<T>(DBExecutor dbExecutor)
-		{
 			using (NpgsqlCommand command = CreateCommand(dbExecutor))
 			{
 				return ValueConverter.Convert<T>(ValueConverter.FromDatabase(command.ExecuteScalar()));
@@ -174,30 +155,18 @@ namespace BPMSoft.Core.DB
 		{
 			return "\"" + name.Replace("\"", "\"\"") + "\"";
 		}
+	}
 
-		private static string ToLiteral(object value)
+	public static class QueryConditions
+	{
+		public static QueryCondition<TQuery> Where<TQuery>(this TQuery query, string columnName) where TQuery : Query
 		{
-			switch (value)
-			{
-				case null:
-					return "NULL";
-				case string s:
-					return "'" + s.Replace("'", "''") + "'";
-				case Guid g:
-					return "'" + g + "'";
-				case bool b:
-					return b ? "TRUE" : "FALSE";
-				case DateTime d:
-					return "'" + d.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture) + "'";
-				case TimeSpan t:
-					return "'" + t.ToString("c", CultureInfo.InvariantCulture) + "'";
-				case byte[] bytes:
-					return "'\\x" + Convert.ToHexString(bytes) + "'::bytea";
-				case IFormattable f:
-					return f.ToString(null, CultureInfo.InvariantCulture);
-				default:
-					return "'" + value.ToString().Replace("'", "''") + "'";
-			}
+			return new QueryCondition<TQuery>(query, columnName);
+		}
+
+		public static QueryCondition<TQuery> And<TQuery>(this TQuery query, string columnName) where TQuery : Query
+		{
+			return new QueryCondition<TQuery>(query, columnName);
 		}
 	}
 

@@ -48,16 +48,6 @@ namespace BPMSoft.Core.DB
 			_joins.Add(text);
 		}
 
-		public QueryCondition<Select> Where(string columnName)
-		{
-			return new QueryCondition<Select>(this, columnName);
-		}
-
-		public QueryCondition<Select> And(string columnName)
-		{
-			return new QueryCondition<Select>(this, columnName);
-		}
-
 		protected override void BuildSql(StringBuilder sb, Func<QueryParameter, string> addParameter)
 		{
 			sb.Append("SELECT ").Append(string.Join(", ", _columns));

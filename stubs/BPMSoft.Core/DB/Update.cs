@@ -25,16 +25,6 @@ namespace BPMSoft.Core.DB
 			return this;
 		}
 
-		public QueryCondition<Update> Where(string columnName)
-		{
-			return new QueryCondition<Update>(this, columnName);
-		}
-
-		public QueryCondition<Update> And(string columnName)
-		{
-			return new QueryCondition<Update>(this, columnName);
-		}
-
 		protected override void BuildSql(StringBuilder sb, Func<QueryParameter, string> addParameter)
 		{
 			sb.Append("UPDATE ").Append(Quote(_tableName)).Append(" SET ");

@@ -24,7 +24,6 @@ WHERE t.relname = @name AND n.nspname = current_schema() AND t.relkind IN ('r', 
 ORDER BY a.attnum";
 
 		private readonly UserConnection _userConnection;
-		private readonly Dictionary<string, EntitySchema> _schemas = new Dictionary<string, EntitySchema>();
 
 		public EntitySchemaManager(UserConnection userConnection)
 		{
@@ -36,13 +35,6 @@ ORDER BY a.attnum";
 		/// </summary>
 		public EntitySchema GetInstanceByName(string name)
 		{
-			lock (_schemas)
-			{
-				if (_schemas.TryGetValue(name, out EntitySchema cached))
-				{
-					return cached;
-				}
-			}
 			var columns = new List<EntitySchemaColumn>();
 			using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())
 			using (NpgsqlCommand command = dbExecutor.CreateCommand(ColumnsSql))
@@ -62,12 +54,7 @@ ORDER BY a.attnum";
 			{
 				throw new InvalidOperationException("Entity schema \"" + name + "\" not found");
 			}
-			var schema = new EntitySchema(name, columns);
-			lock (_schemas)
-			{
-				_schemas[name] = schema;
-			}
-			return schema;
+			return new EntitySchema(name, columns);
 		}
 	}
 }
