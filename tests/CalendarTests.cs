@@ -109,6 +109,15 @@ public class CalendarTests
     }
 
     [Fact]
+    public void AfterTheOnlyWorkDayEndsTheSameDayNextWeekIsTaken()
+    {
+        Guid calendarId = Row("Calendar", ("Name", "Fridays"));
+        Day(calendarId, "E9DBB6CB-A7BF-4C22-A5A3-186FD3E3F99C", WorkDayType, 9, 13, 14, 18);
+        ICalendar calendar = new CalendarStorage(_uc).Load(calendarId);
+        Assert.Equal(At("2025-01-17 11:00"), new CalendarUtils(calendar).AddWorkHours(At("2025-01-10 19:00"), 2));
+    }
+
+    [Fact]
     public void CopyGivesTargetSameDaysAndIntervals()
     {
         var storage = new CalendarStorage(_uc);

@@ -51,7 +51,7 @@ namespace Talneren.Calendar.Core
         {
             var original = date;
             var workDays = _calendar.Days.Where(d => d.Type == TypeOfDay.Work).ToArray();
-            for (int count = 7 + _calendar.OffDays.Count, i = 0; i < count; i++)
+            for (int count = 8 + _calendar.OffDays.Count, i = 0; i < count; i++)
             {
                 var offDay = _calendar.OffDays.FirstOrDefault(d => d.Date == date.Date);
                 if (offDay != null)
