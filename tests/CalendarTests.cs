@@ -99,22 +99,15 @@ public class CalendarTests
         Assert.Equal(At("2025-01-11 11:00"), new CalendarUtils(calendar).AddWorkHours(At("2025-01-10 16:00"), 3));
     }
 
-    [Fact]
-    public void StartBeforeOpeningTakesEarliestPeriodWhateverTheRowOrder()
+    [Theory]
+    [InlineData("424E49A3-1DB9-47CB-95D2-6AF06F64614F", new[] { 14, 18, 9, 13 }, "2025-01-13 07:00", "2025-01-13 11:00")] // Monday, before opening: the earliest period, whatever the row order
+    [InlineData("E9DBB6CB-A7BF-4C22-A5A3-186FD3E3F99C", new[] { 9, 13, 14, 18 }, "2025-01-10 19:00", "2025-01-17 11:00")] // after the only work day ends: the same day a week later
+    public void OneStoredWorkDayAddsWorkHours(string dayOfWeekId, int[] hours, string start, string expected)
     {
         Guid calendarId = Row("Calendar", ("Name", "Test"));
-        Day(calendarId, "424E49A3-1DB9-47CB-95D2-6AF06F64614F", WorkDayType, 14, 18, 9, 13);
+        Day(calendarId, dayOfWeekId, WorkDayType, hours);
         ICalendar calendar = new CalendarStorage(_uc).Load(calendarId);
-        Assert.Equal(At("2025-01-13 11:00"), new CalendarUtils(calendar).AddWorkHours(At("2025-01-13 07:00"), 2));
-    }
-
-    [Fact]
-    public void AfterTheOnlyWorkDayEndsTheSameDayNextWeekIsTaken()
-    {
-        Guid calendarId = Row("Calendar", ("Name", "Fridays"));
-        Day(calendarId, "E9DBB6CB-A7BF-4C22-A5A3-186FD3E3F99C", WorkDayType, 9, 13, 14, 18);
-        ICalendar calendar = new CalendarStorage(_uc).Load(calendarId);
-        Assert.Equal(At("2025-01-17 11:00"), new CalendarUtils(calendar).AddWorkHours(At("2025-01-10 19:00"), 2));
+        Assert.Equal(At(expected), new CalendarUtils(calendar).AddWorkHours(At(start), 2));
     }
 
     [Fact]
