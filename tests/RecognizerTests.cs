@@ -36,6 +36,8 @@ public class RecognizerTests
         Assert.Equal(Romashka.Id, ((LookupValue)Assert.Single(rule.Apply("Василек и ООО Ромашка")).Value).Id);
         Assert.Equal(Vasilek.Id, ((LookupValue)Assert.Single(rule.Apply("компания Василек")).Value).Id);
         Assert.Empty(rule.Apply("ооо ромашка"));
+        // The legal-form prefix leaves no space behind, so a name at line start or after a quote matches.
+        Assert.Equal(Romashka.Id, ((LookupValue)Assert.Single(rule.Apply("«Ромашка» поставляет")).Value).Id);
     }
 
     [Fact]

@@ -44,9 +44,9 @@ namespace Talneren.Recognizer.Core.Rules
                 // as prefixes.
                 var accTokens = account.Name.Split(new[] {",", "ООО", "ОАО", "ИП", "ОДО", "ЗАО", "LLC", "ИПО"},
                     System.StringSplitOptions.RemoveEmptyEntries);
-                // Keeps the longest piece, e.g. "ООО Ромашка" becomes " Ромашка" with its leading
-                // space. First throws if the name is only separators.
-                var accNameWithoutNDS = accTokens.OrderByDescending(n => n.Length).First();
+                // Keeps the longest piece without its spaces, e.g. "ООО Ромашка" becomes "Ромашка".
+                // First throws if the name is only separators.
+                var accNameWithoutNDS = accTokens.OrderByDescending(n => n.Length).First().Trim();
                 res.Add(new LookupValue { Id = account.Id, Name = accNameWithoutNDS});
             }
 
