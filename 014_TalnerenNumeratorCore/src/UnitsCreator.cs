@@ -12,19 +12,19 @@ namespace Talneren.Numerator.Core
         public IList<INumberUnit> ConstructUnits(IEntity entity, IList<NumberPart> blocks)
         {
             var units = new List<INumberUnit>();
+            // The clock is read once, so all date parts of one number come from the same instant.
+            var date = DateTime.Now;
             foreach (var block in blocks)
             {
-                INumberUnit unit = GetNumberUnitForPart(block, entity);
+                INumberUnit unit = GetNumberUnitForPart(block, entity, date);
                 units.Add(unit);
             }
 
             return units;
         }
 
-        private INumberUnit GetNumberUnitForPart(NumberPart numberPart, IEntity entity)
+        private INumberUnit GetNumberUnitForPart(NumberPart numberPart, IEntity entity, DateTime date)
         {
-            // Each part reads the clock separately when its unit is created.
-            var date = DateTime.Now;
             switch (numberPart.Type)
             {
                 case NumberPartType.Text:
