@@ -316,7 +316,7 @@ namespace LogCollectorTool
             {
                 for (int i = 0; i < args.Length; i++)
                 {
-                    String[] parameter = args[i].Split(new char[] { '=' });
+                    String[] parameter = args[i].Split(new char[] { '=' }, 2);
                     if (parameter[0].ToLower() == "SHOWUSERAGREEMENT".ToLower())
                     {
                         SetShowUserAgreement(ExtractValueFromParameter(parameter[1]).ToLower());

@@ -20,15 +20,18 @@ namespace LogCollectorTool
 
         private MainWindow.LCT_STATUS? cbStatus = null;
 
+        // Kept in a field, as native code calls it after the fetch call returns.
+        private HTTPCallbackFn cbfn;
+
         #region GlobalVaraiblesForCB
         public string getToken()
         {
-            while (token.Equals("_noval")) { }
+            while (token.Equals("_noval")) { Thread.Sleep(10); }
             return token;
         }
         public MainWindow.LCT_STATUS? getStatusForCB()
         {
-            while(cbStatus == null){ }
+            while(cbStatus == null){ Thread.Sleep(10); }
             return cbStatus;
         }
         #endregion
@@ -189,7 +192,7 @@ namespace LogCollectorTool
             //Intendently hard coding the Resources directory, to enable signin through installer.EXE
             delegate_FunctionPtr = default(T);
             try {
-                IntPtr imsLibHandle = NativeMethods.LoadLibrary(@"Resources\\IMSLib.DLL");
+                //The signature is checked before loading, on the same full path that is then loaded.
                 DLLSigningCheck checkDLLSig = new DLLSigningCheck();
                 MainWindow.LCT_STATUS DLLSigStatus = checkDLLSig.checkDLLSigning("IMSLib.DLL");
                 if (DLLSigStatus != MainWindow.LCT_STATUS.LCT_DLL_VALID)
@@ -197,6 +200,7 @@ namespace LogCollectorTool
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType?.ToString() + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "DLL Error :: DLL Signing Check failed, either not signed or invalid signature");
                     return DLLSigStatus;
                 }
+                IntPtr imsLibHandle = NativeMethods.LoadLibrary(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Resources", "IMSLib.DLL"));
                 if (imsLibHandle != IntPtr.Zero)
                 {
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType?.ToString() + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "IMSLib DLL loaded successfully");
@@ -256,7 +260,7 @@ namespace LogCollectorTool
                     else { MessageBox.Show("Internet connection is required.\nPlease check your connection and try again."); messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType?.ToString() + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Waiting for " + 10000.ToString() + "ms"); Thread.Sleep(10000); retryNetCheckIMSCounter++; }
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType?.ToString() + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "APIP Reachable :: " + isAPIPReachable);
                 }
-                if (!Utils.isApipReachable()) { messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType?.ToString() + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "No connectivity found"); return MainWindow.LCT_STATUS.LCT_NO_CONNECTIVITY; }
+                if (!isAPIPReachable) { messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType?.ToString() + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "No connectivity found"); return MainWindow.LCT_STATUS.LCT_NO_CONNECTIVITY; }
 
                 MainWindow.LCT_STATUS createRef_ReturnStatus = createIMSRef(out imsRef_Ptr);
                 if (createRef_ReturnStatus == MainWindow.LCT_STATUS.LCT_FUNCTION_CREATION_SUCCESS)
@@ -291,14 +295,15 @@ namespace LogCollectorTool
                                                             <locale></locale>
                                                           </pwaArgs>";
                                     xml_data = string.Format(xml_data, IMSConsts.client_id, IMSConsts.client_secret, guid);
-                                    HTTPCallbackFn cbfn = new HTTPCallbackFn(callbackHandler);
+                                    cbfn = new HTTPCallbackFn(callbackHandler);
                                     IMS_fetchAccessToken2 ims_fetchAccessTokenfptr = null;
                                     imsfnstatus = imsFnFactory("IMS_fetchAccessToken2", out ims_fetchAccessTokenfptr);
                                     if (imsfnstatus == MainWindow.LCT_STATUS.LCT_FUNCTION_CREATION_SUCCESS)
                                     {
                                         status = ims_fetchAccessTokenfptr(imsRef_Ptr, xml_data, cbfn);
 
-                                        MainWindow.LCT_STATUS? callbackStatus = getStatusForCB();
+                                        // A call that fails at once never calls back, so there is nothing to wait for.
+                                        MainWindow.LCT_STATUS? callbackStatus = status == IMS_STATUS.IMS_SUCCESS ? getStatusForCB() : null;
                                         if (callbackStatus == MainWindow.LCT_STATUS.CB_ERROR)
                                         {
                                             messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType?.ToString() + " :: " + MethodBase.GetCurrentMethod().Name + " :: ","IMSLib fetAccessToke callback status ::" + callbackStatus.ToString());

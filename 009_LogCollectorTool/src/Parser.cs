@@ -333,14 +333,16 @@ namespace LogCollectorTool
                                     // getFull log that has an extension or file-name rule is
                                     // handled only by the pattern walk below, so folder
                                     // restrictions and copyLogFile are never reached for it. If
-                                    // curRestrictFiles is empty, nothing is copied for that log.
+                                    // its restrictFileNames list is empty, nothing is copied for
+                                    // that log.
                                     if (isLimitExt == true || isRestrictFilesName == true) // only one of them need to be true
                                     {
                                         // Each restrictFileName value is a '/'-separated chain of
                                         // folder regexes walked from the source path. An empty
                                         // value copies matching files straight from the source
-                                        // path.
-                                        foreach (string restrictPattern in curRestrictFiles)
+                                        // path; a log with no restrictFileNames walks that empty
+                                        // value alone, not the list left by an earlier log.
+                                        foreach (string restrictPattern in isRestrictFilesName ? curRestrictFiles : new List<string> { "" })
                                         {
                                             copyGetFullRestrictFiles(curSrcPath, restrictPattern, messageLogger);
                                         }
@@ -925,9 +927,9 @@ namespace LogCollectorTool
                     {
                         string fileExt = Path.GetExtension(file);
                         // A file whose full path contains "sentinel" is copied whatever its
-                        // extension. Otherwise the extension, without its dot, must be in the
-                        // current extension list.
-                        if(file.ToLower().Contains("sentinel") || curExtensionList.Contains(fileExt.TrimStart('.')))
+                        // extension. Otherwise, when the log has an extensions element, the
+                        // extension, without its dot, must be in the current extension list.
+                        if(file.ToLower().Contains("sentinel") || !isLimitExt || curExtensionList.Contains(fileExt.TrimStart('.')))
                         {
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "file [" + file + "] extension is [" + fileExt + "] is it restrict file name [" + isRestrictFilesName.ToString() + "]");
 
@@ -973,8 +975,9 @@ namespace LogCollectorTool
                                 string fileName = Path.GetFileName(file);
                                 // The part of the file's folder below curSrcPath is kept under the
                                 // destination. For example, curSrcPath "C:\A" and file folder
-                                // "C:\A\B\C" give "\B\C".
-                                tempDestPath = Path.Combine(tempDestPath, destPath.Substring(curSrcPath.Length));
+                                // "C:\A\B\C" give "B\C"; the leading '\' is trimmed, else Combine
+                                // would take it as rooted and drop the destination.
+                                tempDestPath = Path.Combine(tempDestPath, destPath.Substring(curSrcPath.Length).TrimStart('\\'));
                                 if (File.Exists(file))
                                 {
                                     copiedFileList.Add(file);
@@ -1051,9 +1054,8 @@ namespace LogCollectorTool
             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Directory Created [" + destPath + "]");
             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "[" + srcPath + "]");
 
-            // hh is a 12-hour clock with no AM/PM marker, so the milliseconds are what keep names
-            // taken twelve hours apart distinct. The time is UTC.
-            string zxpName = "AdobeLogs_" + DateTime.UtcNow.ToString("yyyyMMdd_hhmmss_fff") + "-win";
+            // HH is a 24-hour clock, so names sort in time order. The time is UTC.
+            string zxpName = "AdobeLogs_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss_fff") + "-win";
             // get hostname and add to zxp name
             zxpName = zxpName + "-" + (App.GetHostName()).ToUpper();
 
@@ -1096,7 +1098,7 @@ namespace LogCollectorTool
 
 
             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", srcPath);
-			string zipName = "AdobeLogs_" +  DateTime.UtcNow.ToString("yyyyMMdd_hhmmss_fff") + "-win";
+			string zipName = "AdobeLogs_" +  DateTime.UtcNow.ToString("yyyyMMdd_HHmmss_fff") + "-win";
             string zipPath = destPath + "\\" + zipName + ".zip";
             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + System.Reflection.MethodBase.GetCurrentMethod().Name, "Zip Path :: " + zipPath);
             try

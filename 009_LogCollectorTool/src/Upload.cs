@@ -157,9 +157,9 @@ namespace LogCollectorTool
         public void callbackHandler()
         {
             // Each callback counts one part of 700 MiB against the package size. Example: fileSize
-            // 1468006400 (1400 MiB), first call: 700 * 1 * 1048576 / 1468006400 = 0.5. With
+            // 1468006400 (1400 MiB), first call: 100 * 700 * 1 * 1048576 / 1468006400 = 50. With
             // fileSize 0 the double division gives Infinity, which the clamp below turns into 100.
-            double uploadedPer = 700 * partUpload * 1024.0 * 1024.0 / fileSize;
+            double uploadedPer = 100 * 700 * partUpload * 1024.0 * 1024.0 / fileSize;
             partUpload++;
             if (uploadedPer >= 100)
             {
@@ -455,8 +455,7 @@ namespace LogCollectorTool
             else
             {
                 // Reached for LCT_NO_CONNECTIVITY and any status not listed above. The third
-                // failure (count 2) sends the user to the completion page. From count 3 on, this
-                // branch does nothing and the upload button stays disabled.
+                // failure (count 2) sends the user to the completion page and ends here.
                 if (count < 3)
                 {
                     if (count == 2)
@@ -464,6 +463,7 @@ namespace LogCollectorTool
                         System.Windows.MessageBox.Show("No connectivity detected.");
                         Utils.Data.setMessage("Connectivity issue detected. Please share the ZXP file with Adobe Customer Care.");
                         NavigationService.Navigate(new Completion());
+                        return;
                     }
                     System.Windows.MessageBox.Show("Internet connection is required.\nPlease check your connection and try again.");
                     uploadButton.IsEnabled = true;

@@ -157,20 +157,19 @@ namespace LogCollectorTool
             messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "LCT Parent Folder Path :: " + curExeDir);
             string certFile = curExeDir + "\\Resources\\logcollector.p12";
 
-            /*loading ZXPSign.dll*/
-            IntPtr pDllZXPSignLib = NativeMethods.LoadLibrary(curExeDir + "\\Resources\\ZXPSignLib.DLL");
-            messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " Error while loading ZXPSignLib.DLL -> " + NativeMethods.GetLastError());
-
-            //Dll signing check
+            //Dll signing check, before loading: loading runs the library's entry code
             DLLSigningCheck objDLL = new DLLSigningCheck();
             MainWindow.LCT_STATUS f = objDLL.checkDLLSigning("ZXPSignLib.DLL");
-            f = MainWindow.LCT_STATUS.LCT_DLL_VALID; //Changed to proceed based on status on 18/12/2018
 
             if (f != MainWindow.LCT_STATUS.LCT_DLL_VALID)
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " DLL Error :: DLL Signing Check failed, either not signed or invalid signature");
                 return f;
             }
+
+            /*loading ZXPSign.dll*/
+            IntPtr pDllZXPSignLib = NativeMethods.LoadLibrary(curExeDir + "\\Resources\\ZXPSignLib.DLL");
+            messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " Error while loading ZXPSignLib.DLL -> " + NativeMethods.GetLastError());
 
             try
             {
@@ -190,6 +189,10 @@ namespace LogCollectorTool
                     messageLogger.LogMessage("Certificate File :: ", certFile);
                     ZXPSIGN_STATUS zxpSignInfo = ZXPSignsign(inputDir, outputZXP, ZXPSIGN_CERT.ZXPSIGN_P12, certFile, MainWindow.LCTConsts.p12_password, timestampUrl);
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "ZXPSign Signing Info :: " + zxpSignInfo.ToString());
+                    if (zxpSignInfo != ZXPSIGN_STATUS.ZXPSIGN_SUCCESS)
+                    {
+                        return MainWindow.LCT_STATUS.LCT_ZXP_EXCEPTION;
+                    }
                 }
                 else
                 {
