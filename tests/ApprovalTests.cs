@@ -115,6 +115,16 @@ public class ApprovalTests
     }
 
     [Fact]
+    public void FeedMessagesCarryTheCommentAsText()
+    {
+        _engine.StartFrom(Route(MemoryRoute.Parallel(_document, 2, true)));
+        Approve(0, "<b>ok</b>");
+        Reject(1, "costs < 5 & <i>late</i>");
+        Assert.EndsWith("<p>Согласовано с комментарием:</p>&lt;b&gt;ok&lt;/b&gt;", _socialUtils.Messages[0]);
+        Assert.EndsWith("<p>Не согласовано с комментарием:</p>costs &lt; 5 &amp; &lt;i&gt;late&lt;/i&gt;", _socialUtils.Messages[1]);
+    }
+
+    [Fact]
     public void WithoutWaitAllOneRejectionStopsTheBlock()
     {
         _engine.StartFrom(Route(MemoryRoute.Parallel(_document, 2, false)));

@@ -20,25 +20,24 @@ public class SignatureTests
         return cms.Encode();
     }
 
-    [Fact]
-    public void VerifiesDetachedSignatureAndGivesSigner()
+    [Theory]
+    [InlineData("signed content")]
+    [InlineData("other content")]
+    public void UntrustedCertificateOrChangedFileFails(string verified)
     {
-        var signed = new SignedFileByDER(Content, Sign(Content));
+        // The self-signed certificate of Sign chains to no trusted root, so even the intact
+        // signature fails.
+        var signed = new SignedFileByDER(Encoding.UTF8.GetBytes(verified), Sign(Content));
         var result = signed.Verify();
-        Assert.True(result.Success, result.ErrorMessage);
+        Assert.False(result.Success);
         Assert.Equal("CN=Signer, O=Test", result.Certificate.Subject);
-        Assert.Equal("CN=Signer, O=Test", signed.VerifyM4D());
+        Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
+        Assert.Equal("", signed.VerifyM4D());
     }
 
     [Fact]
-    public void ChangedFileOrBrokenSignatureFails()
+    public void BrokenSignatureFails()
     {
-        var tampered = new SignedFileByDER(Encoding.UTF8.GetBytes("other content"), Sign(Content));
-        var result = tampered.Verify();
-        Assert.False(result.Success);
-        Assert.NotNull(result.Certificate);
-        Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
-        Assert.Equal("", tampered.VerifyM4D());
         var garbage = new SignedFileByDER(Content, new byte[] { 1, 2, 3 }).Verify();
         Assert.False(garbage.Success);
         Assert.Null(garbage.Certificate);

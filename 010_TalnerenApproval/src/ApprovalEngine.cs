@@ -38,14 +38,13 @@ namespace Talneren.Approval
 			{
 				if (node.Outputs.Count > 0)
 				{
-					// Each Action output is started, but result keeps only the last element's
-					// activities.
+					// Each Action output is started, and result gathers the activities of all of them.
 					foreach (ITransition transition in node.Outputs)
 					{
 						if (transition.End.Type == NodeType.Action)
 						{
 							IApprovalElement approvalElement = (IApprovalElement)transition.End;
-							result = StartApprovalForElement(approvalElement, isProcess);
+							result = result.Concat(StartApprovalForElement(approvalElement, isProcess)).ToList();
 						}
 					}
 					// Status changes only when Start has outputs; an empty Start returns an empty
@@ -94,7 +93,7 @@ namespace Talneren.Approval
 					{
 						var approvalStartElement = (IApprovalElement)node;
 						// Forced restart ignores the sibling's current positive status.
-						result = StartApprovalForElement(approvalStartElement);
+						result = result.Concat(StartApprovalForElement(approvalStartElement)).ToList();
 						continue;
 					}
 
@@ -107,12 +106,12 @@ namespace Talneren.Approval
 							continue;
 						default:
 							var approvalElement = (IApprovalElement)node;
-							result = StartApprovalForElement(approvalElement);
+							result = result.Concat(StartApprovalForElement(approvalElement)).ToList();
 							break;
 					}
 				}
 			}
-			catch
+			catch when (element.Inputs.Count == 0)
 			{
 				result = StartApprovalForElement(element);
 			}
@@ -228,7 +227,7 @@ namespace Talneren.Approval
 
 			if (!string.IsNullOrEmpty(comment))
 			{
-				_socialUtils.AddMessage("<p>Согласовано с комментарием:</p>" + comment, _document, element.Contact.Id);
+				_socialUtils.AddMessage("<p>Согласовано с комментарием:</p>" + System.Net.WebUtility.HtmlEncode(comment), _document, element.Contact.Id);
 			}
 
 			// In a wait-all parallel block nothing advances until siblings settle; any rejection
@@ -414,7 +413,7 @@ namespace Talneren.Approval
 			{
 				if (element.WaitAllBeforeStop)
 				{
-					_socialUtils.AddMessage("<p>Не согласовано с комментарием:</p>" + comment, _document, element.Contact.Id);
+					_socialUtils.AddMessage("<p>Не согласовано с комментарием:</p>" + System.Net.WebUtility.HtmlEncode(comment), _document, element.Contact.Id);
 					if (IsAllParallelDone((ILogicalElement)element.Outputs[0].End))
 					{
 						FinalNotApprove(element, comment);

@@ -30,7 +30,7 @@ namespace Talneren.SignatureVerification
                 signedCms2.Decode(this.Signature);
                 SignerInfo signer = signedCms2.SignerInfos[0];
                 result.Certificate = signer.Certificate;
-                signedCms2.CheckSignature(true);
+                signedCms2.CheckSignature(false);
                 signer.Certificate.Verify();
                 result.Success = true;
             }
@@ -52,7 +52,7 @@ namespace Talneren.SignatureVerification
             {
                 SignedCms signedCms2 = new SignedCms(content, true);
                 signedCms2.Decode(this.Signature);
-                signedCms2.CheckSignature(true);
+                signedCms2.CheckSignature(false);
                 return signedCms2.SignerInfos[0].Certificate.SubjectName.Name;
             }
             catch (Exception)
