@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using BPMSoft.Core;
 using BPMSoft.Core.DB;
 using Newtonsoft.Json;
 using Talneren.Numerator.BpmOnline;
+using Talneren.Numerator.BpmOnline.Incrementer;
 using Talneren.Numerator.Core.Settings;
 using Xunit;
 
@@ -100,6 +103,26 @@ public class NumeratorTests : IDisposable
         new Update(_uc, "SmrNumberStorage").Set("ModifiedOn", Column.Parameter(DateTime.UtcNow.AddYears(-1)))
             .Where("Name").IsEqual(Column.Parameter(schema)).Execute();
         Assert.Equal("001", InsertRecord(schema));
+    }
+
+    [Fact]
+    public void NewCounterStartsAtOne_ParallelIncrementsGetDistinctNumbers()
+    {
+        var storage = new NumberStorage("NumTest" + Guid.NewGuid().ToString("N"), _uc, new SimpleIncrementer());
+        Assert.Equal(1, storage.IncrementNumber());
+
+        int[] numbers = new int[40];
+        Thread[] threads = Enumerable.Range(0, 8).Select(t => new Thread(() =>
+        {
+            for (int i = t; i < numbers.Length; i += 8)
+            {
+                numbers[i] = storage.IncrementNumber();
+            }
+        })).ToArray();
+        Array.ForEach(threads, t => t.Start());
+        Array.ForEach(threads, t => t.Join());
+
+        Assert.Equal(Enumerable.Range(2, numbers.Length), numbers.OrderBy(n => n));
     }
 
     [Fact]

@@ -33,6 +33,11 @@ namespace Talneren.Numerator.BpmOnline
             using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())
             {
                 dbExecutor.StartTransaction();
+                // Locks the counter row until the commit, so a concurrent increment waits here and
+                // then reads the number written by this one.
+                new Update(_userConnection, "SmrNumberStorage")
+                        .Set("Name", Column.Parameter(Id))
+                            .Where("Name").IsEqual(Column.Parameter(Id)).Execute(dbExecutor);
                 Select selectQuery = new Select(_userConnection)
                                             .Column("Number")
                                             .Column("ModifiedOn")
@@ -53,7 +58,9 @@ namespace Talneren.Numerator.BpmOnline
                     else
                     {
                         // Creates the row with 0 so the update below has a row to hit; the first
-                        // number returned is then 1.
+                        // number returned is then 1. The reader is closed first, as the connection
+                        // runs one command at a time.
+                        reader.Close();
                         InsertCurrentNumber(dbExecutor);
                         currentNumber = 0;
                     }

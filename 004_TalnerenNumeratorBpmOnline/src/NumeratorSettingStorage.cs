@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using Newtonsoft.Json;
 using BPMSoft.Core;
 using BPMSoft.Core.DB;
@@ -12,7 +12,7 @@ namespace Talneren.Numerator.BpmOnline
     /// </summary>
     public static class NumeratorSettingStorage
     {
-        private static Dictionary<string, NumeratorSetting> _memoryCache = new Dictionary<string, NumeratorSetting>(5);
+        private static ConcurrentDictionary<string, NumeratorSetting> _memoryCache = new ConcurrentDictionary<string, NumeratorSetting>();
 
         public static string LoadSerializedSettings(string schemaName, UserConnection userConnection)
         {
@@ -64,8 +64,8 @@ namespace Talneren.Numerator.BpmOnline
         }
 
         /// <summary>
-        /// Returns null when no row exists or Data is empty; a null result is never cached, so it
-        /// is read again next time.
+        /// Returns null when no row exists or Data is empty; a cached null counts as none, so a null
+        /// result is read again next time.
         /// </summary>
         public static NumeratorSetting LoadSettings(string schemaName, UserConnection userConnection)
         {
@@ -100,10 +100,8 @@ namespace Talneren.Numerator.BpmOnline
         
         private static void SetCachedSetting(string schemaName, NumeratorSetting settings)
         {
-            if (settings == null)
-                return;
-            
-            // Writes the same instance to both caches.
+            // Writes the same instance to both caches; null (empty settings saved) replaces what was
+            // cached before.
             BPMSoft.Core.Store.Store.Cache[BPMSoft.Core.Store.CacheLevel.ThreadSession]
                     ["SmrNumeratorSetting_" + schemaName] = _memoryCache[schemaName] = settings;
         }

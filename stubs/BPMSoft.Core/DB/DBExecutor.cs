@@ -1,5 +1,6 @@
 // Stand-in for the host platform's API (not the real platform): only the members the parts call.
 using System;
+using System.Data;
 using Npgsql;
 
 namespace BPMSoft.Core.DB
@@ -33,8 +34,17 @@ namespace BPMSoft.Core.DB
 			_transaction = null;
 		}
 
+		/// <summary>
+		/// The last reader handed out; while it is open, no other command may run.
+		/// </summary>
+		internal IDataReader OpenReader { get; set; }
+
 		internal NpgsqlCommand CreateCommand(string sqlText)
 		{
+			if (OpenReader != null && !OpenReader.IsClosed)
+			{
+				throw new InvalidOperationException("A command is already in progress: " + sqlText);
+			}
 			return new NpgsqlCommand(sqlText, Connection, _transaction);
 		}
 

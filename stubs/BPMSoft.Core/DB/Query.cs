@@ -110,8 +110,8 @@ namespace BPMSoft.Core.DB
 		}
 
 		/// <summary>
-		/// The rows are read in full, so the executor can run other queries while the reader is
-		/// open.
+		/// The rows are read in full; as on a PostgreSQL connection, the executor runs no other
+		/// query until the reader is closed.
 		/// </summary>
 		public IDataReader ExecuteReader(DBExecutor dbExecutor)
 		{
@@ -135,7 +135,7 @@ namespace BPMSoft.Core.DB
 					table.Rows.Add(values);
 				}
 			}
-			return table.CreateDataReader();
+			return dbExecutor.OpenReader = table.CreateDataReader();
 		}
 
 		/// <summary>
