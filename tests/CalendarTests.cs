@@ -57,6 +57,13 @@ public class CalendarTests
         Assert.Equal(At(expected), new CalendarUtils(InMemory()).AddWorkHours(At(start), hours));
     }
 
+    [Fact(Timeout = 10000)]
+    public async System.Threading.Tasks.Task NoWorkDaysCountsEachDayToElevenPm()
+    {
+        var calendar = new CalendarUtils(new Talneren.Calendar.BpmCrm.Calendar(Guid.NewGuid()));
+        Assert.Equal(At("2025-01-14 07:00"), await System.Threading.Tasks.Task.Run(() => calendar.AddWorkHours(At("2025-01-13 10:00"), 20)));
+    }
+
     private Guid Row(string table, params (string Column, object Value)[] values)
     {
         Guid id = Guid.NewGuid();

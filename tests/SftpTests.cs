@@ -19,9 +19,9 @@ public class SftpTests
 
     /// <summary>
     /// Writes the settings to sshsft.dll.config beside the program copied into the test output,
-    /// runs it and returns what it printed. The log goes to the folder logDir.
+    /// runs it and returns what it printed and its exit code. The log goes to the folder logDir.
     /// </summary>
-    private static string Run(string logDir, string debug, string password, string direction, string lpath, string rfile)
+    private static (string Output, int ExitCode) Run(string logDir, string debug, string password, string direction, string lpath, string rfile)
     {
         Directory.CreateDirectory(logDir);
         string program = Path.Combine(AppContext.BaseDirectory, "sshsft.dll");
@@ -40,7 +40,7 @@ public class SftpTests
         {
             string output = process.StandardOutput.ReadToEnd();
             Assert.True(process.WaitForExit(60000), "sshsft did not finish");
-            return output;
+            return (output, process.ExitCode);
         }
     }
 
@@ -58,7 +58,7 @@ public class SftpTests
         string remote = "sshsft-" + Guid.NewGuid() + ".txt";
         File.WriteAllText(local, "payload " + remote);
 
-        Assert.Equal("", Run(Path.Combine(dir, "uplog"), "yes", password, "to", local, remote));
+        Assert.Equal(("", 0), Run(Path.Combine(dir, "uplog"), "yes", password, "to", local, remote));
         string log = Log(Path.Combine(dir, "uplog"));
         Assert.Contains("Starting SFTP File transfer", log);
         Assert.Contains("Password: ********", log);
@@ -67,7 +67,7 @@ public class SftpTests
         Assert.Contains("file upload completed", log);
 
         string back = Path.Combine(dir, "down.txt");
-        Assert.Equal("", Run(Path.Combine(dir, "downlog"), "no", password, "from", back, remote));
+        Assert.Equal(("", 0), Run(Path.Combine(dir, "downlog"), "no", password, "from", back, remote));
         Assert.Equal("payload " + remote, File.ReadAllText(back));
         log = Log(Path.Combine(dir, "downlog"));
         Assert.Contains("direction: from", log);
@@ -75,15 +75,16 @@ public class SftpTests
     }
 
     [Fact]
-    public void FailedDownloadLeavesTheLocalFileAsItWas()
+    public void FailedDownloadExitsNonZeroAndLeavesTheLocalFileAsItWas()
     {
         string dir = Directory.CreateTempSubdirectory("sshsft").FullName;
         string local = Path.Combine(dir, "keep.txt");
         File.WriteAllText(local, "kept");
 
-        string output = Run(dir, "no", Setting("SFTP_TEST_PASSWORD"), "from", local, "missing-" + Guid.NewGuid() + ".txt");
+        var (output, exitCode) = Run(dir, "no", Setting("SFTP_TEST_PASSWORD"), "from", local, "missing-" + Guid.NewGuid() + ".txt");
 
         Assert.NotEqual("", output);
+        Assert.NotEqual(0, exitCode);
         Assert.Equal("kept", File.ReadAllText(local));
     }
 
@@ -94,9 +95,10 @@ public class SftpTests
         string dir = Directory.CreateTempSubdirectory("sshsft").FullName;
         string local = Path.Combine(dir, "down.txt");
 
-        string output = Run(dir, "yes", "wrong-password", "from", local, ".profile");
+        var (output, exitCode) = Run(dir, "yes", "wrong-password", "from", local, ".profile");
 
         Assert.Contains("Permission denied", output);
+        Assert.NotEqual(0, exitCode);
         Assert.False(File.Exists(local));
         string log = Log(dir);
         Assert.Contains("Permission denied", log);

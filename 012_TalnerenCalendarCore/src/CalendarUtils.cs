@@ -14,7 +14,7 @@ namespace Talneren.Calendar.Core
 
         public DateTime AddWorkHours(DateTime startDate, double hours)
         {
-            while (hours > 0.1)
+            while (hours > 0)
             {
                 var workDay = GetWorkPeriod(startDate);
 
@@ -93,7 +93,8 @@ namespace Talneren.Calendar.Core
                 date = date.AddDays(1);
             }
 
-            return new WorkPeriod(original.Date, original.Date.AddHours(23));
+            var day = original.TimeOfDay < TimeSpan.FromHours(23) ? original.Date : original.Date.AddDays(1);
+            return new WorkPeriod(day, day.AddHours(23));
         }
     }
 }

@@ -33,7 +33,7 @@ namespace sshsft
             // "C:\logs\" gives "C:\logs\SFTP250307.txt".
             p = j + p + date + ".txt";
             // The log file is opened for appending on every run, even when Debug is not "yes".
-            StreamWriter w = File.AppendText(p);
+            using StreamWriter w = File.AppendText(p);
             //end configuration items --------------------------------------
             //debug log 
             string logmessage;
@@ -129,6 +129,7 @@ namespace sshsft
                 // The error message always goes to the console; it reaches the log only in debug
                 // mode.
                 Console.WriteLine(e.Message);
+                Environment.ExitCode = 1;
                 //debug log 
                 if (x == "yes")
                 {
