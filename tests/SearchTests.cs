@@ -73,8 +73,8 @@ public class SearchTests : IDisposable
         return id;
     }
 
-    private List<Result> Search(string word) =>
-        new BpmFullTextSearchEngine(_uc).Search(word, _section, 100).Results.Where(r => r.SchemaName == _section).ToList();
+    private List<Result> Search(string word, int count = 100) =>
+        new BpmFullTextSearchEngine(_uc).Search(word, _section, count).Results.Where(r => r.SchemaName == _section).ToList();
 
     private string ColumnNames() =>
         (string)Scalar("SELECT string_agg(column_name, ',') FROM information_schema.columns WHERE table_name = $1", _section + "File");
@@ -159,6 +159,19 @@ public class SearchTests : IDisposable
 
         SaveSettings(true);
         Assert.Single(Search("gooseberries"));
+    }
+
+    [Theory]
+    [InlineData("1033", "Deliver the plums on Monday", "plums")]
+    [InlineData("1049", "Поставка договоров", "договор")]
+    public void SearchCountBoundsHitsNotFilesRead_AndWordsMatchInSectionLanguage(string languageCode, string text, string word)
+    {
+        AddFile("a.txt", Encoding.UTF8.GetBytes("apples only"));
+        AddFile("b.txt", Encoding.UTF8.GetBytes("pears only"));
+        Guid id = AddFile("c.txt", Encoding.UTF8.GetBytes(text));
+        SaveSettings(true, languageCode);
+
+        Assert.Equal(id, Assert.Single(Search(word, 1)).Id);
     }
 
     [Fact]

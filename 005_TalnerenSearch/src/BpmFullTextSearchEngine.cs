@@ -86,21 +86,13 @@ namespace Talneren.Search
                 // With AUTO change tracking the index follows inserts and updates without a manual
                 // repopulation.
                 string AutoChangeTracking = $"ALTER FULLTEXT INDEX ON {tableName} SET CHANGE_TRACKING AUTO;";
-                // Rows inserted after setup get Extention from this trigger. It reads Name from
-                // one row of inserted, so in a multi-row insert every new row is given that one
-                // row's extension.
+                // Rows inserted after setup get Extention from this trigger, each from its own
+                // Name in inserted, so a multi-row insert gives every new row its own extension.
                 string TriggerExtention = @"create trigger AddSearchIndex" + tableName + @"Trig
                                         ON " + tableName + @" AFTER INSERT
                                         as
                                         BEGIN
-                                        DECLARE @ext nvarchar(100);
-                                        DECLARE @dot_index int;
-                                        select @ext=i.Name from inserted i;	
-                                        SET @ext = REVERSE(@ext);
-                                        SET @dot_index = CHARINDEX('.', @ext);
-                                        SET @ext = SUBSTRING(@ext, 0, @dot_index);
-                                        SET @ext = REVERSE(@ext);
-                                        Update " + tableName + @" Set Extention = @ext From " + tableName +
+                                        Update " + tableName + @" Set Extention = REVERSE(SUBSTRING(REVERSE(inserted.Name),0,CHARINDEX('.',REVERSE(inserted.Name)))) From " + tableName +
                                           @" join inserted on " + tableName + @".Id = inserted.Id;
                                         END";
 
@@ -375,12 +367,11 @@ namespace Talneren.Search
                                     case "xlsx":
                                         using (var stream = new MemoryStream((byte[])reader.GetValue(0)))
                                         {
-                                            // The spreadsheet is opened editable, and the
-                                            // SpreadsheetDocument is never disposed. A workbook
-                                            // without a shared-string part causes a null
-                                            // reference, which the outer catch swallows, and no
-                                            // update is made.
-                                            SpreadsheetDocument spreadSheetDocument = SpreadsheetDocument.Open(stream, true);
+                                            // The spreadsheet is opened read only and disposed
+                                            // at the end of this block. A workbook without a
+                                            // shared-string part causes a null reference, which
+                                            // the outer catch swallows, and no update is made.
+                                            using SpreadsheetDocument spreadSheetDocument = SpreadsheetDocument.Open(stream, false);
                                             SharedStringTable stringTable = spreadSheetDocument.WorkbookPart.SharedStringTablePart.SharedStringTable;
                                             string value = null;
                                             foreach (WorksheetPart worksheetPart in spreadSheetDocument.WorkbookPart.WorksheetParts)
@@ -565,7 +556,7 @@ namespace Talneren.Search
         /// Returns at most recordCount matching files for one section. A query error gives an empty
         /// list, not an exception.
         /// </summary>
-        private List<Result> SearchInSection(string query, string sectionName, int recordCount)
+        private List<Result> SearchInSection(string query, string sectionName, string language, int recordCount)
         {
             if (_userConnection.DBEngine.DBEngineType.ToString() != "PostgreSql")
             {
@@ -579,7 +570,8 @@ namespace Talneren.Search
 
                 try
                 {
-                    using (IDataReader reader = selectText.ExecuteReader(_userConnection.EnsureDBConnection()))
+                    using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())
+                    using (IDataReader reader = selectText.ExecuteReader(dbExecutor))
                     {
                         while (reader.Read())
                         {
@@ -611,14 +603,15 @@ namespace Talneren.Search
 
                 EntitySchema currentSchema = _userConnection.EntitySchemaManager.GetInstanceByName(sectionName);
                 string FileTableName = GetFileSchemaName(currentSchema.Name);
-                // LIMIT is applied before the match test, so the first recordCount non-empty rows
-                // are read and then filtered in C#. Fewer hits than recordCount can come back even
-                // when more files match.
-                CustomQuery selectText = new CustomQuery(_userConnection, String.Format("select \"Id\",\"{0}Id\",\"Name\",to_tsvector(\"Text\") @@ plainto_tsquery('{1}{2}{3}') as match from \"{4}\" where \"Size\"!=0 limit {5};", currentSchema.Name, "\"", EscapeSqlLiteral(query), "\"", FileTableName, recordCount));
+                // The match is tested in the section's language, the one its Text is indexed in,
+                // before LIMIT, so up to recordCount matching files come back.
+                CustomQuery selectText = new CustomQuery(_userConnection, String.Format("select \"Id\",\"{0}Id\",\"Name\",to_tsvector(@lang::regconfig, \"Text\") @@ plainto_tsquery(@lang::regconfig, '{1}{2}{3}') as match from \"{4}\" where \"Size\"!=0 and to_tsvector(@lang::regconfig, \"Text\") @@ plainto_tsquery(@lang::regconfig, '{1}{2}{3}') limit {5};", currentSchema.Name, "\"", EscapeSqlLiteral(query), "\"", FileTableName, recordCount));
+                selectText.Parameters.Add("lang", GetLangName(language).ToLower());
                 selectText.BuildParametersAsValue = true;
                 try
                 {
-                    using (IDataReader reader = selectText.ExecuteReader(_userConnection.EnsureDBConnection()))
+                    using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())
+                    using (IDataReader reader = selectText.ExecuteReader(dbExecutor))
                     {
                         while (reader.Read())
                         {
@@ -674,7 +667,7 @@ namespace Talneren.Search
             foreach (SearchSettings settings in SearchSettingStorage.LoadSettings(_userConnection)
                 .Where(s => s.IsEnabled).OrderByDescending(s => s.SchemaName == sectionName).ToList())
             {
-                sectionResult = SearchInSection(query, settings.SchemaName, recordCount);
+                sectionResult = SearchInSection(query, settings.SchemaName, settings.LanguageCode, recordCount);
                 finalResult.Results.AddRange(sectionResult);
             }
             return finalResult;

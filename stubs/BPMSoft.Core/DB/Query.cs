@@ -26,6 +26,11 @@ namespace BPMSoft.Core.DB
 		public UserConnection UserConnection { get; }
 
 		/// <summary>
+		/// Named values of the @name placeholders written in a query's text.
+		/// </summary>
+		public Dictionary<string, object> Parameters { get; } = new Dictionary<string, object>();
+
+		/// <summary>
 		/// Changes nothing here: GetSqlText always gives the text with its placeholders.
 		/// </summary>
 		public bool BuildParametersAsValue { get; set; }
@@ -89,6 +94,10 @@ namespace BPMSoft.Core.DB
 			for (int i = 0; i < parameters.Count; i++)
 			{
 				command.Parameters.AddWithValue("P" + (i + 1), parameters[i].Value ?? DBNull.Value);
+			}
+			foreach (KeyValuePair<string, object> parameter in Parameters)
+			{
+				command.Parameters.AddWithValue(parameter.Key, parameter.Value ?? DBNull.Value);
 			}
 			return command;
 		}
