@@ -23,7 +23,7 @@ class LanviRix
         FileInfo fileListFileName = new FileInfo(args[1].ToString());
 
         FileInfo finalMerge = new FileInfo(args[2].ToString());
-        WordprocessingDocument wdSingleMerge = WordprocessingDocument.Open(finalMerge.FullName, false);
+        using WordprocessingDocument wdSingleMerge = WordprocessingDocument.Open(finalMerge.FullName, false);
 
         List<Source> myList = new List<Source>();
         // Each file element must hold a template path and a data path.
