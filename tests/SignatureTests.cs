@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
@@ -10,11 +12,14 @@ public class SignatureTests
 {
     static readonly byte[] Content = Encoding.UTF8.GetBytes("signed content");
 
-    static byte[] Sign(byte[] content)
+    static byte[] Sign(byte[] content) => Sign(content, out _);
+
+    static byte[] Sign(byte[] content, out string certificatePem)
     {
         using var key = RSA.Create(2048);
         var req = new CertificateRequest("CN=Signer, O=Test", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         using var cert = req.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        certificatePem = cert.ExportCertificatePem();
         var cms = new SignedCms(new ContentInfo(content), true);
         cms.ComputeSignature(new CmsSigner(cert));
         return cms.Encode();
@@ -33,6 +38,30 @@ public class SignatureTests
         Assert.Equal("CN=Signer, O=Test", result.Certificate.Subject);
         Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
         Assert.Equal("", signed.VerifyM4D());
+    }
+
+    [Fact]
+    public void TrustedSignerVerifiesThroughTheExample()
+    {
+        // The example runs with the signer's certificate as its only trusted root.
+        string dir = Directory.CreateTempSubdirectory("signature").FullName;
+        File.WriteAllBytes(Path.Combine(dir, "file.txt"), Content);
+        File.WriteAllBytes(Path.Combine(dir, "file.sig"), Sign(Content, out string pem));
+        File.WriteAllText(Path.Combine(dir, "root.pem"), pem);
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Examples.dll"), "verify-signature",
+            Path.Combine(dir, "file.txt"), Path.Combine(dir, "file.sig") })
+        {
+            start.ArgumentList.Add(arg);
+        }
+        start.Environment["SSL_CERT_FILE"] = Path.Combine(dir, "root.pem");
+        using (Process process = Process.Start(start))
+        {
+            string output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(60000), "the example did not finish");
+            Assert.Equal(0, process.ExitCode);
+            Assert.Contains("signer (M4D): CN=Signer, O=Test", output);
+        }
     }
 
     [Fact]
