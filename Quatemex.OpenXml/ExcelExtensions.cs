@@ -184,7 +184,7 @@ namespace Quatemex.OpenXml
 
         public static void SetElementValue(this XElement element, XName xName, string value)
         {
-            element?.SetElementValue(xName, (object)value);
+            element?.SetElementValue(xName, value);
         }
     }
 }
