@@ -19,13 +19,13 @@ class LanviRix
         {
             return 1;
         }
-        FileInfo mergedFileName = new FileInfo(args[0].ToString());
-        FileInfo fileListFileName = new FileInfo(args[1].ToString());
+        FileInfo mergedFileName = new FileInfo(args[0]);
+        FileInfo fileListFileName = new FileInfo(args[1]);
 
-        FileInfo finalMerge = new FileInfo(args[2].ToString());
-        using WordprocessingDocument wdSingleMerge = WordprocessingDocument.Open(finalMerge.FullName, false);
+        FileInfo referenceFileName = new FileInfo(args[2]);
+        using WordprocessingDocument wdReference = WordprocessingDocument.Open(referenceFileName.FullName, false);
 
-        List<Source> myList = new List<Source>();
+        List<Source> sources = new List<Source>();
         // Each file element must hold a template path and a data path.
         IEnumerable<XElement> DataSources = XDocument.Load(fileListFileName.FullName).Descendants("file");
 
@@ -33,7 +33,7 @@ class LanviRix
         foreach (XElement datasource in DataSources)
         {
             i++;
-            string templateName = (string)datasource.Element("template").Value;
+            string templateName = datasource.Element("template").Value;
             // Each fe element in a data file must hold an fn name and an fv value.
             IEnumerable<XElement> FldOutputs = XDocument.Load(datasource.Element("data").Value).Descendants("fe");
 
@@ -69,11 +69,11 @@ class LanviRix
                     // document.
                     if (myDoc.MainDocumentPart.HeaderParts.Count() == 0)
                     {
-                        AddHeaderFromTo(wdSingleMerge, myDoc);
+                        AddHeaderFromTo(wdReference, myDoc);
                     }
                     if (myDoc.MainDocumentPart.FooterParts.Count() == 0)
                     {
-                        AddFooterFromTo(wdSingleMerge, myDoc);
+                        AddFooterFromTo(wdReference, myDoc);
                     }
                 }
 
@@ -82,10 +82,10 @@ class LanviRix
                 WmlDocument wmlSource = new WmlDocument("dummy", memStreamSource.ToArray());
                 // Passing true keeps each document's own sections, so its header and footer stay
                 // with it in the merged file.
-                myList.Add(new Source(wmlSource, true));
+                sources.Add(new Source(wmlSource, true));
             }
         }
-        DocumentBuilder.BuildDocument(myList, mergedFileName.FullName);
+        DocumentBuilder.BuildDocument(sources, mergedFileName.FullName);
 
         return 0;
     }
@@ -98,8 +98,8 @@ class LanviRix
         XDocument xDocMainDocumentPart = myPart.GetXDocument();
         foreach (XElement thisMappingItem in myFields)
         {
-            string fn = (string)thisMappingItem.Element("fn").Value;
-            string fv = (string)thisMappingItem.Element("fv").Value;
+            string fn = thisMappingItem.Element("fn").Value;
+            string fv = thisMappingItem.Element("fv").Value;
 
             string findText = "FIELD" + fn;
             // An empty value leaves the placeholder in place for the cleanup pass below.
@@ -153,7 +153,7 @@ class LanviRix
             {
                 // The header distance is set to 1 twentieth of a point, which puts the header at
                 // the top edge of the page.
-                pageMargin.Header = (UInt32Value)1U;
+                pageMargin.Header = 1U;
             }
         }
 
@@ -189,7 +189,7 @@ class LanviRix
             {
                 // The footer distance is set to 1 twentieth of a point, which puts the footer at
                 // the bottom edge of the page.
-                pageMargin.Footer = (UInt32Value)1U;
+                pageMargin.Footer = 1U;
             }
         }
     }
