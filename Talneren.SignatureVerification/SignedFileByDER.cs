@@ -26,11 +26,11 @@ namespace Talneren.SignatureVerification
 
             try
             {
-                SignedCms signedCms2 = new SignedCms(content, true);
-                signedCms2.Decode(this.Signature);
-                SignerInfo signer = signedCms2.SignerInfos[0];
+                SignedCms signedCms = new SignedCms(content, true);
+                signedCms.Decode(this.Signature);
+                SignerInfo signer = signedCms.SignerInfos[0];
                 result.Certificate = signer.Certificate;
-                signedCms2.CheckSignature(false);
+                signedCms.CheckSignature(false);
                 signer.Certificate.Verify();
                 result.Success = true;
             }
@@ -50,10 +50,10 @@ namespace Talneren.SignatureVerification
             ContentInfo content = new ContentInfo(this.File);
             try
             {
-                SignedCms signedCms2 = new SignedCms(content, true);
-                signedCms2.Decode(this.Signature);
-                signedCms2.CheckSignature(false);
-                return signedCms2.SignerInfos[0].Certificate.SubjectName.Name;
+                SignedCms signedCms = new SignedCms(content, true);
+                signedCms.Decode(this.Signature);
+                signedCms.CheckSignature(false);
+                return signedCms.SignerInfos[0].Certificate.SubjectName.Name;
             }
             catch (Exception)
             {
