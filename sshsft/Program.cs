@@ -20,25 +20,25 @@ namespace sshsft
         static void Main()
         {
             //configuration items------------------------------------------------
-            string j = System.Configuration.ConfigurationManager.AppSettings["dbugpath"];
-            string x = System.Configuration.ConfigurationManager.AppSettings["Debug"];
-            DateTime t = System.DateTime.Now;
-            string p;
+            string dbugpath = System.Configuration.ConfigurationManager.AppSettings["dbugpath"];
+            string debug = System.Configuration.ConfigurationManager.AppSettings["Debug"];
+            DateTime now = System.DateTime.Now;
+            string logPath;
             string date;
-            p = "SFTP";
+            logPath = "SFTP";
             // "y" gives the year without century or leading zero, so 7 March 2025 yields "250307"
             // and 5 January 2009 yields "90105".
-            date = t.ToString("yMMdd");
+            date = now.ToString("yMMdd");
             // The dbugpath setting is joined without a separator, so it must end with one:
             // "C:\logs\" gives "C:\logs\SFTP250307.txt".
-            p = j + p + date + ".txt";
+            logPath = dbugpath + logPath + date + ".txt";
             // The log file is opened for appending on every run, even when Debug is not "yes".
-            using StreamWriter w = File.AppendText(p);
+            using StreamWriter w = File.AppendText(logPath);
             //end configuration items --------------------------------------
             //debug log 
             string logmessage;
             // Debugging is on only for the exact, case-sensitive value "yes".
-            if (x == "yes")
+            if (debug == "yes")
             {
                 logmessage = "Starting SFTP File transfer at " + System.DateTime.Now.ToLongTimeString();
                 logging.dirAppend.Log(logmessage, w);
@@ -54,7 +54,7 @@ namespace sshsft
                                    Pass = System.Configuration.ConfigurationManager.AppSettings["PassWord"]                                                                                                                                            
                                };
                  //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     // The password is masked rather than written to the log.
                     logmessage = "Host" + psftConn.Host + " UserName: " + psftConn.User +" Password: " + "********";
@@ -62,14 +62,14 @@ namespace sshsft
                 }
                 sshCp = new Tamir.SharpSsh.Sftp(psftConn.Host, psftConn.User){Password = psftConn.Pass};
                 //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     logmessage = "starting connect ";
                     logging.dirAppend.Log(logmessage, w);
                 }
                sshCp.Connect();
                //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     logmessage = "Connected ";
                     logging.dirAppend.Log(logmessage, w);
@@ -86,7 +86,7 @@ namespace sshsft
                 string lpath= System.Configuration.ConfigurationManager.AppSettings["lpath"];
                 string rfile= System.Configuration.ConfigurationManager.AppSettings["rfile"];
                  //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     logmessage = "Upload -- local file: "+ lpath+" remote file: "+ rfile;
                     logging.dirAppend.Log(logmessage, w);
@@ -95,7 +95,7 @@ namespace sshsft
                 }
                 sshCp.Put(lpath,rfile );
                 //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     logmessage = "file upload completed";
                     logging.dirAppend.Log(logmessage, w);
@@ -106,7 +106,7 @@ namespace sshsft
                 string rfile= System.Configuration.ConfigurationManager.AppSettings["rfile"];
                 string lpath= System.Configuration.ConfigurationManager.AppSettings["lpath"];
                  //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     logmessage = "Download -- remote file: "+ rfile + " local path " + lpath;
                     logging.dirAppend.Log(logmessage, w);
@@ -115,7 +115,7 @@ namespace sshsft
                 }
                 sshCp.Get(rfile, lpath);
                 //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     logmessage = "file download completed";
                     logging.dirAppend.Log(logmessage, w);
@@ -131,7 +131,7 @@ namespace sshsft
                 Console.WriteLine(e.Message);
                 Environment.ExitCode = 1;
                 //debug log 
-                if (x == "yes")
+                if (debug == "yes")
                 {
                     logmessage = e.Message;
                     logging.dirAppend.Log(logmessage, w);
