@@ -10,6 +10,7 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Data.SqlTypes;
+using static LogCollectorTool.MainWindow;
 
 namespace LogCollectorTool
 {
@@ -202,7 +203,7 @@ namespace LogCollectorTool
             }
             catch (Exception)
             {
-                Environment.Exit(54);
+                Environment.Exit((int)LCT_STATUS.ERROR_LCA_IMS_TOKEN_NOT_FOUND);
             }
         }
 
@@ -351,7 +352,7 @@ namespace LogCollectorTool
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", e.Message + " StackTrace :: " + e.StackTrace);
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Exiting Application");
-                Environment.Exit(129);
+                Environment.Exit((int)LCT_STATUS.LCT_PARSING_EXCEPTION);
             }
 
             printArgument();
@@ -377,19 +378,19 @@ namespace LogCollectorTool
                 {
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Invalid Config File Path.");
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Shutting Down Application.");
-                    Environment.Exit(53);
+                    Environment.Exit((int)LCT_STATUS.ERROR_LCA_CONFIG_FILE_INVALID);
                 }
                 if (GetHostName() == "" || !ValidateHostName(GetHostName()))
                 {
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Not a valid Hostname.");
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Shutting Down Application.");
-                    Environment.Exit(52);
+                    Environment.Exit((int)LCT_STATUS.ERROR_LCA_HOSTNAME_INVALID);
                 }
                 if (GetEnvironment() == "" || !ValidateEnvironment(GetEnvironment()))
                 {
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " Invalid Environment.");
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Shutting Down Application.");
-                    Environment.Exit(63);
+                    Environment.Exit((int)LCT_STATUS.ERROR_LCA_INVALID_ENVIRONMENT);
                     return;
                 }
             }
@@ -397,7 +398,7 @@ namespace LogCollectorTool
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Invalid Arguments");
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Shutting Down Application.");
-                Environment.Exit(127);
+                Environment.Exit((int)LCT_STATUS.LCT_UA_SS_ENV_PARAMETERS_NOT_FOUND);
             }
         }
 
@@ -435,7 +436,7 @@ namespace LogCollectorTool
                 if (!GetSourceApp().ToLower().Equals("LCA".ToLower()))
                 {
                     MessageBox.Show("Application instance is already running");
-                    Application.Current.Shutdown(128);
+                    Application.Current.Shutdown((int)LCT_STATUS.LCT_INSTANCE_ALREADY_RUNNING);
                     return;
                 }
                 else
@@ -443,7 +444,7 @@ namespace LogCollectorTool
                     if(GetSourceApp().ToLower().Equals("LCA".ToLower()))
                     {
                         messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Another instance is already running.");
-                        Application.Current.Shutdown(62);
+                        Application.Current.Shutdown((int)LCT_STATUS.ERROR_LCA_ANOTHER_INSTANCE_RUNNING);
                         return;
                     }
                 }
@@ -478,7 +479,7 @@ namespace LogCollectorTool
                     catch (Exception ex)
                     {
                         objLogger.LogMessage("Elevation :: Privilege check fail  :: ", ex.ToString() + " Application exit");
-                        Environment.Exit(64);
+                        Environment.Exit((int)LCT_STATUS.ERROR_LCA_ELEVATED_PRIVILEGE);
                     }
                 }
                 else

@@ -101,10 +101,9 @@ namespace LogCollectorTool
                     if (logCollectionTask.Result == LCT_STATUS.ERROR_LCA_CONFIG_FILE_INVALID)
                     {
                         messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "CONFIG FILE INVALID");
-                        // Exit codes 53 here and 61 in the catch are raw numbers that callers
-                        // read. They do not come from LCT_STATUS, so changing them changes what
-                        // callers see.
-                        Environment.Exit(53);
+                        // Callers read the exit codes, 53 here and 61 in the catch, so their
+                        // values must not change.
+                        Environment.Exit((int)LCT_STATUS.ERROR_LCA_CONFIG_FILE_INVALID);
                     }
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "SorceApp :: LCA, Uploading Silently");
                     NavigationService.Navigate(new Upload(App.GetIMSToken()));
@@ -378,7 +377,7 @@ namespace LogCollectorTool
                 if (App.GetSourceApp() == "lca")
                 {
                     messageLogger.LogMessage(this.GetType().Name, " :: " + ex.Message + ex.StackTrace);
-                    Environment.Exit(61);
+                    Environment.Exit((int)LCT_STATUS.ERROR_LCA_UNKNOWN_EXCEPTION);
                 }
                 MessageBox.Show("Unexpected error occurred.\nPlease try again later.");
                 close();

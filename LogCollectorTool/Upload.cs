@@ -483,27 +483,27 @@ namespace LogCollectorTool
             if (uploadStatus == LCT_STATUS.UPLOAD_EXCEPTION)
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "exception occurred while uploading.");
-                close(57);
+                close((int)LCT_STATUS.ERROR_LCA_UNABLE_TO_UPLOAD);
             }
             else if (uploadStatus == LCT_STATUS.ERROR_LCA_LOGTRANSPORT_DLL_MISSING)
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "LCT_LT_DLL_MISSING");
-                close(55);
+                close((int)LCT_STATUS.ERROR_LCA_LOGTRANSPORT_DLL_MISSING);
             }
             else if ((uploadStatus == LCT_STATUS.LCT_DLL_INVALID_SIGNATURE) || (uploadStatus.Equals(LCT_STATUS.LCT_DLL_NOT_SIGNED)))
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "LCT_DLL_INVALID_SIGNATURE or LCT_DLL_NOT_SIGNED");
-                close(59);
+                close((int)LCT_STATUS.ERROR_LCA_DLL_NOT_SIGNED);
             }
             else if (uploadStatus == LCT_STATUS.UPLOAD_ERROR)
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Upload Error");
-                close(57);
+                close((int)LCT_STATUS.ERROR_LCA_UNABLE_TO_UPLOAD);
             }
             else if (uploadStatus == LCT_STATUS.LCT_LT_EXCEPTION)
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "LCT_LT_EXCEPTION");
-                close(60);
+                close((int)LCT_STATUS.ERROR_LCA_LT_EXCEPTION);
             }
             else if (uploadStatus == LCT_STATUS.UPLOAD_SUCCESS)
             {
@@ -531,12 +531,12 @@ namespace LogCollectorTool
             else if (uploadStatus == LCT_STATUS.LCT_NO_CONNECTIVITY)
             {
                 messageLogger.LogMessage("Upload Task :: ", " No Internet Connectivity");
-                close(57);
+                close((int)LCT_STATUS.ERROR_LCA_UNABLE_TO_UPLOAD);
             }
             else
             {
                 messageLogger.LogMessage("Upload Task :: ", " Unknown Exception");
-                close(61);
+                close((int)LCT_STATUS.ERROR_LCA_UNKNOWN_EXCEPTION);
             }
         }
 

@@ -64,7 +64,7 @@ namespace LogCollectorTool
             if (App.GetSourceApp().Equals("cct"))
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " :: CCT :: Shutting Down Application as Cancel is clicked");
-                Environment.Exit(130);
+                Environment.Exit((int)LCT_STATUS.LCT_UA_CANCEL);
             }
             messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " :: Shutting Down Application as Cancel is clicked");
             Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
