@@ -283,7 +283,7 @@ namespace LogCollectorTool
                                 IMS_STATUS status = ims_fetchDefaultUserInfoForClientIdfptr(imsRef_Ptr, IMSConsts.client_id, ref outUserData);
                                 if (status == IMS_STATUS.IMS_SUCCESS)
                                 {
-                                    XDocument xDoc = XDocument.Parse((string)Marshal.PtrToStringAnsi(outUserData));
+                                    XDocument xDoc = XDocument.Parse(Marshal.PtrToStringAnsi(outUserData));
                                     string guid = xDoc.Descendants("UserID").Single().Value;
                                     #region IMS_fetchAccessToken
                                     string xml_data = @"<pwaArgs>

@@ -174,14 +174,14 @@ namespace LogCollectorTool
                 {
 
                     case XmlNodeType.Element: // The node is an element.
-                        if (reader.Name.ToString().Equals("logs"))
+                        if (reader.Name.Equals("logs"))
                         {
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Create Destination Folder");
                             createDestinationFolder();
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Completion Of Destination Folder");
                         }
 
-                        else if (reader.Name.ToString().Equals("log"))
+                        else if (reader.Name.Equals("log"))
                         {
                             curLogId = reader.GetAttribute("id");
                          
@@ -215,7 +215,7 @@ namespace LogCollectorTool
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Log Collection for :: [" + curLogId.ToString() + "]");
                         }
 
-                        else if (reader.Name.ToString().Equals("folder"))
+                        else if (reader.Name.Equals("folder"))
                         {
                             string folderAttr = reader.GetAttribute("value");
                             string getfull = reader.GetAttribute("getFull");
@@ -240,7 +240,7 @@ namespace LogCollectorTool
                             }
                         }
 
-                        else if (reader.Name.ToString().Equals("extensions"))
+                        else if (reader.Name.Equals("extensions"))
                         {
                             // A new extensions element starts an empty list, so following
                             // extension elements replace the old set.
@@ -249,14 +249,14 @@ namespace LogCollectorTool
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Clearing previous restriction on extensions");
                         }
 
-                        else if (reader.Name.ToString().Equals("extension"))
+                        else if (reader.Name.Equals("extension"))
                         {
                             string extattr = reader.GetAttribute("value");
                             curExtensionList.Add(extattr);
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Adding Extension : " + extattr);
                         }
 
-                        else if (reader.Name.ToString().Equals("restrictFiles"))
+                        else if (reader.Name.Equals("restrictFiles"))
                         {
                             // Only the exact text "TRUE" enables the five-newest limit.
                             if (reader.GetAttribute("value").Equals("TRUE"))
@@ -266,7 +266,7 @@ namespace LogCollectorTool
                             }
                         }
 
-                        else if(reader.Name.ToString().Equals("restrictFileNames"))
+                        else if(reader.Name.Equals("restrictFileNames"))
                         {
                             // A new restrictFileNames element replaces, not extends, the previous
                             // list.
@@ -278,14 +278,14 @@ namespace LogCollectorTool
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Clearing previous restriction on files");
                         }
 
-                        else if(reader.Name.ToString().Equals("restrictFileName"))
+                        else if(reader.Name.Equals("restrictFileName"))
                         {
                             string restrictFileName = reader.GetAttribute("value");
                             curRestrictFiles.Add(restrictFileName);
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Adding restrictFileName : [" + restrictFileName + "]");
                         }
 
-                        else if(reader.Name.ToString().Equals("restrictFolderNames"))
+                        else if(reader.Name.Equals("restrictFolderNames"))
                         {
                             // A new restrictFolderNames element replaces the previous folder
                             // pattern list.
@@ -297,7 +297,7 @@ namespace LogCollectorTool
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Clearing previous restriction on folders");
                         }
 
-                        else if (reader.Name.ToString().Equals("restrictFolderName"))
+                        else if (reader.Name.Equals("restrictFolderName"))
                         {
                             string restrictFolderName = reader.GetAttribute("value");
                             curRestrictFolders.Add(restrictFolderName);
@@ -315,7 +315,7 @@ namespace LogCollectorTool
                         curElem = reader.Value;
                         break;
                     case XmlNodeType.EndElement:
-                        if (reader.Name.ToString().Equals("log"))
+                        if (reader.Name.Equals("log"))
                         {
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "getfull: " + isGetFull.ToString() + " limitextension " + isLimitExt.ToString() + " isrestrict " + isRestrictFilesName.ToString() + " isRestrictFoldersName " + isRestrictFoldersName.ToString());
                             // The "customcosy" log is skipped unless the source app is "cct" and
@@ -385,13 +385,13 @@ namespace LogCollectorTool
                             }
                         }
 
-                        else if (reader.Name.ToString().Equals("root_path"))
+                        else if (reader.Name.Equals("root_path"))
                         {
                             // map the Path to actual ENV
                             curSrcPath = mapRootPath(curElem);
                         }
 
-                        else if (reader.Name.ToString().Equals("destination_folder"))
+                        else if (reader.Name.Equals("destination_folder"))
                         {
                             // The destination keeps its LogCollectorPath_* placeholder here. Each
                             // copy method maps it to a real folder later.
@@ -400,7 +400,7 @@ namespace LogCollectorTool
 
                         }
 
-                        else if (reader.Name.ToString().Equals("extended_path"))
+                        else if (reader.Name.Equals("extended_path"))
                         {
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Extended Path :: [" + curElem + "]");
                             string extendedPath = curElem;

@@ -445,7 +445,7 @@ namespace LogCollectorTool
             }
             else if (result.Equals(LCT_STATUS.UPLOAD_SUCCESS))
             {
-                if ((Boolean)(cancelButton.IsPressed))
+                if (cancelButton.IsPressed)
                 {
                     messageLogger.LogMessage("Upload :: onUpload :: ", "User Action Cancel");
                 }
