@@ -179,12 +179,12 @@ namespace LogCollectorTool
                 if (tokenFilePath.Length > 0 && System.IO.File.Exists(tokenFilePath))
                 {
                     StreamReader objStreamreader = new StreamReader(tokenFilePath);
-                    string temp = objStreamreader.ReadLine();
-                    if (temp.Length == 0)
+                    string token = objStreamreader.ReadLine();
+                    if (token.Length == 0)
                     {
                         throw new Exception();
                     }
-                    IMSToken = temp;
+                    IMSToken = token;
                     objStreamreader.Close();
                     try
                     {

@@ -123,13 +123,13 @@ namespace LogCollectorTool
                     // Conflicting apps are checked before any collection starts. If one is found
                     // the process exits with ERROR_LCT_CONFLICTING_PROCESS, so no ZXP is built.
                     List<String> runningprocessList = checkRunningProcess();
-                    string message1 = "The following processes are running: \n";
-                    string message2 = "\nPlease quit the applications before running the tool";
+                    string messagePrefix = "The following processes are running: \n";
+                    string messageSuffix = "\nPlease quit the applications before running the tool";
                     // An empty list means no conflict, and the flow falls through to collection.
                     if (runningprocessList.Count > 0)
                     {
                         string processString = string.Join(", ", runningprocessList);
-                        MessageBox.Show(message1 + processString + message2);
+                        MessageBox.Show(messagePrefix + processString + messageSuffix);
                         messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", "Conflicting Processes found running. Closing LCT with ERROR_LCT_CONFLICTING_PROCESS");
                         Environment.Exit((int)LCT_STATUS.ERROR_LCT_CONFLICTING_PROCESS);
                     }

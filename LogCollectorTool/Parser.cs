@@ -147,8 +147,8 @@ namespace LogCollectorTool
         {
             // Underscores replace the colons, which are not allowed in file names. H is not
             // zero-padded, so hour 9 gives "9".
-            string sTerFileName = DateTime.Now.ToString("yyyy-MM-dd'T'H'_'mm'_'ss");
-            System.IO.File.WriteAllLines(App.GetlogFileDir() + "\\LogCollectorTool_AuditFile_" + sTerFileName + ".csv", copiedFileList);
+            string timestamp = DateTime.Now.ToString("yyyy-MM-dd'T'H'_'mm'_'ss");
+            System.IO.File.WriteAllLines(App.GetlogFileDir() + "\\LogCollectorTool_AuditFile_" + timestamp + ".csv", copiedFileList);
         }
 
         public void XmlParsing()
@@ -574,9 +574,9 @@ namespace LogCollectorTool
             MainWindow.Logger messageLogger = new MainWindow.Logger();
             try
             {
-                var files = new DirectoryInfo(srcPath);
+                var directory = new DirectoryInfo(srcPath);
                 // Sorted newest first so the five-file limit keeps the most recent logs.
-                sortedFiles = files
+                sortedFiles = directory
                     .GetFiles()
                     .OrderByDescending(f => f.CreationTime)
                     .ToArray();

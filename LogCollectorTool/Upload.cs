@@ -185,12 +185,11 @@ namespace LogCollectorTool
         {
             try
             {
-                // exeName holds the entry assembly's folder, where Resources\LCTLogTransport.DLL
-                // is expected. The local currentDirectory hides the static field and holds the
-                // desktop folder.
-                String exeName = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
-                String currentDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                String fileToUpload = currentDirectory + @"\LogCollector\" + _logPath;
+                // exeDirectory holds the entry assembly's folder, where Resources\LCTLogTransport.DLL
+                // is expected. baseDirectory holds the desktop folder.
+                String exeDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+                String baseDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                String fileToUpload = baseDirectory + @"\LogCollector\" + _logPath;
 
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " Uploading....");
                 // For "lca" the package is read from the temp folder instead of the desktop
@@ -198,12 +197,12 @@ namespace LogCollectorTool
                 if (App.GetSourceApp() == "lca")
                 {
                     messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " Silently. Since sourceApp is LCA");
-                    currentDirectory = Path.GetTempPath();
-                    fileToUpload = currentDirectory + "\\" + LCTConsts.LCA_LOGCOLLECTION_ZXP_FOLDER_NAME + "\\" + _logPath;
+                    baseDirectory = Path.GetTempPath();
+                    fileToUpload = baseDirectory + "\\" + LCTConsts.LCA_LOGCOLLECTION_ZXP_FOLDER_NAME + "\\" + _logPath;
                 }
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " ZXP to Upload :: [" + fileToUpload + "]");
 
-                String dllPath = Path.Combine(exeName, "Resources", "LCTLogTransport.DLL");
+                String dllPath = Path.Combine(exeDirectory, "Resources", "LCTLogTransport.DLL");
                 IntPtr pDll = IntPtr.Zero;
                 // The signature is checked before LoadLibrary because loading runs the library's
                 // entry code. A status other than valid is returned unchanged, so callers can tell

@@ -31,10 +31,10 @@ namespace LogCollectorTool
             // Any UI culture whose name contains "ja-", such as ja-JP, gets the Japanese resource;
             // the neutral "ja" does not match. A relative value is resolved against the
             // executable's folder.
-            CultureInfo LCID = System.Globalization.CultureInfo.CurrentUICulture;
+            CultureInfo uiCulture = System.Globalization.CultureInfo.CurrentUICulture;
             String go_URL = LogCollectorTool.Resources.Resource1.GoURL;
 
-            if ((LCID.ToString()).Contains("ja-"))
+            if (uiCulture.ToString().Contains("ja-"))
             {
                 go_URL = LogCollectorTool.Resources.Resource1.GoURL_ja;
             }

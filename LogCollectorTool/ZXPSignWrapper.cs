@@ -158,13 +158,13 @@ namespace LogCollectorTool
             string certFile = curExeDir + "\\Resources\\logcollector.p12";
 
             //Dll signing check, before loading: loading runs the library's entry code
-            DLLSigningCheck objDLL = new DLLSigningCheck();
-            MainWindow.LCT_STATUS f = objDLL.checkDLLSigning("ZXPSignLib.DLL");
+            DLLSigningCheck dllSigningCheck = new DLLSigningCheck();
+            MainWindow.LCT_STATUS dllSigningStatus = dllSigningCheck.checkDLLSigning("ZXPSignLib.DLL");
 
-            if (f != MainWindow.LCT_STATUS.LCT_DLL_VALID)
+            if (dllSigningStatus != MainWindow.LCT_STATUS.LCT_DLL_VALID)
             {
                 messageLogger.LogMessage(MethodBase.GetCurrentMethod().DeclaringType + " :: " + MethodBase.GetCurrentMethod().Name + " :: ", " DLL Error :: DLL Signing Check failed, either not signed or invalid signature");
-                return f;
+                return dllSigningStatus;
             }
 
             /*loading ZXPSign.dll*/
