@@ -403,10 +403,9 @@ namespace LogCollectorTool
                         else if (reader.Name.Equals("extended_path"))
                         {
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Extended Path :: [" + curElem + "]");
-                            string extendedPath = curElem;
                             // extended_path is appended to the mapped root, so it is relative to
                             // that root.
-                            curSrcPath = Path.Combine(curSrcPath, extendedPath);
+                            curSrcPath = Path.Combine(curSrcPath, curElem);
                             messageLogger.LogMessage(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType + " :: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " :: ", "Source Path :: [" + curSrcPath + "]");
                         }
 
