@@ -20,8 +20,7 @@ namespace Talneren.Recognizer.Core
         public IDictionary<string, object> GetInfo(IFile file)
         {
             var text = ExtractText(file);
-            var res = _textProcessor.GetFacts(text);
-            return res;
+            return _textProcessor.GetFacts(text);
         }
 
         /// <summary>
@@ -38,8 +37,7 @@ namespace Talneren.Recognizer.Core
                 extension = extension.ToLower();
                 if (_extractors.TryGetValue(extension, out var extractor))
                 {
-                    var res = extractor.GetText(file);
-                    return res;
+                    return extractor.GetText(file);
                 }
             }
 

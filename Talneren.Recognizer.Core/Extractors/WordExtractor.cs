@@ -23,7 +23,7 @@ namespace Talneren.Recognizer.Core.Extractors
                     var body = wdDoc.MainDocumentPart.Document.Body;
                     if (body != null)
                     {
-                        return (GetPlainText(body));
+                        return GetPlainText(body);
                     }
                 }
             }
