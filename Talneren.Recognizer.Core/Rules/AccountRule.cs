@@ -44,10 +44,10 @@ namespace Talneren.Recognizer.Core.Rules
                 // as prefixes.
                 var accTokens = account.Name.Split(new[] {",", "ООО", "ОАО", "ИП", "ОДО", "ЗАО", "LLC", "ИПО"},
                     System.StringSplitOptions.RemoveEmptyEntries);
-                // Keeps the longest piece without its spaces, e.g. "ООО Ромашка" becomes "Ромашка".
+                // Keeps the longest piece, trimmed of its outer spaces, e.g. "ООО Ромашка" becomes "Ромашка".
                 // First throws if the name is only separators.
-                var accNameWithoutNDS = accTokens.OrderByDescending(n => n.Length).First().Trim();
-                res.Add(new LookupValue { Id = account.Id, Name = accNameWithoutNDS});
+                var nameWithoutLegalForm = accTokens.OrderByDescending(n => n.Length).First().Trim();
+                res.Add(new LookupValue { Id = account.Id, Name = nameWithoutLegalForm});
             }
 
             return res;
