@@ -469,7 +469,7 @@ namespace Talneren.Approval
 				ILogicalElement logicalElement = element.Outputs[0].End as ILogicalElement;
 				if (logicalElement != null)
 				{
-					List<string> comments = GetAllComments((ILogicalElement)element.Outputs[0].End);
+					List<string> comments = GetAllComments(logicalElement);
 					// With two or more rejections each comment is joined with a leading newline,
 					// e.g. "\na\nb"; with one, that rejection's comment is kept.
 					if (comments.Count > 1)
