@@ -287,14 +287,14 @@ namespace Talneren.Approval
 					ILogicalElement logicalElement = (ILogicalElement)transition.End;
 					if (IsAllParallelApproved(logicalElement))
 					{
-						foreach (ITransition transition2 in logicalElement.Outputs)
+						foreach (ITransition logicalOutput in logicalElement.Outputs)
 						{
-							if (transition2.End.Type == NodeType.Action)
+							if (logicalOutput.End.Type == NodeType.Action)
 							{
-								IApprovalElement approvalElement = (IApprovalElement)transition2.End;
+								IApprovalElement approvalElement = (IApprovalElement)logicalOutput.End;
 								StartApprovalForElement(approvalElement);
 							}
-							else if (transition2.End.Type == NodeType.End)
+							else if (logicalOutput.End.Type == NodeType.End)
 							{
 								// A join leading straight to End approves the document.
 								ApproveDocument(element);
