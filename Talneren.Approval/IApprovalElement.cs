@@ -1,5 +1,4 @@
 using System;
-using Talneren.Approval;
 
 namespace Talneren.Approval
 {

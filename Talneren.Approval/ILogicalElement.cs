@@ -1,5 +1,3 @@
-using Talneren.Approval;
-
 namespace Talneren.Approval
 {
 	/// <summary>
