@@ -66,8 +66,8 @@ namespace Talneren.Search
                 string UpdateExtentionColumn = "update " + tableName +
                                                " set Extention = REVERSE(SUBSTRING(REVERSE(Name),0,CHARINDEX('.',REVERSE(Name)))) where Id = Id;";
                 string catalog = tableName + "FTCatalog";
-                string stPlist = tableName + "StopList";
-                string stopListText = $"CREATE FULLTEXT STOPLIST {stPlist};";
+                string stopListName = tableName + "StopList";
+                string stopListText = $"CREATE FULLTEXT STOPLIST {stopListName};";
                 string catalogText = $"CREATE FULLTEXT CATALOG {catalog};";
                 // SQL Server needs a unique single-column key index before it can create a
                 // full-text index; TYPE COLUMN Extention tells the engine which filter to use for
@@ -82,7 +82,7 @@ namespace Talneren.Search
                                                   
 	                                             KEY INDEX fts_index
 	                                             ON {catalog}
-                                                 WITH STOPLIST = {stPlist};";
+                                                 WITH STOPLIST = {stopListName};";
                 // With AUTO change tracking the index follows inserts and updates without a manual
                 // repopulation.
                 string AutoChangeTracking = $"ALTER FULLTEXT INDEX ON {tableName} SET CHANGE_TRACKING AUTO;";
@@ -126,7 +126,7 @@ namespace Talneren.Search
                         // A word that is already in the list makes this statement fail, and the
                         // exception is swallowed. The caller passes the words with duplicates
                         // removed.
-                        customQuery.SqlText = $"ALTER FULLTEXT STOPLIST {stPlist} ADD '{EscapeSqlLiteral(stWord)}' LANGUAGE {language};";
+                        customQuery.SqlText = $"ALTER FULLTEXT STOPLIST {stopListName} ADD '{EscapeSqlLiteral(stWord)}' LANGUAGE {language};";
                         customQuery.Execute();
                     }
                     catch (Exception) { }
@@ -177,16 +177,16 @@ namespace Talneren.Search
                 // inserted, so each insert reprocesses the whole table.
                 string TriggerFunctionExtention = $"CREATE FUNCTION Smr{tableName}_create_trig() RETURNS trigger AS $Smr{tableName}_create_trig$ BEGIN UPDATE \"{tableName}\" SET \"Extention\" = REVERSE(SUBSTRING(REVERSE(\"Name\"), 0, STRPOS(REVERSE(\"Name\"), '.'))) WHERE \"TypeId\" = '529bc2f8-0ee0-df11-971b-001d60e938c6'; RETURN NULL; END; $Smr{tableName}_create_trig$ LANGUAGE plpgsql; ";
                 string TriggerExtention = $"CREATE TRIGGER \"AddSearchIndex{tableName}\"  AFTER INSERT ON \"{tableName}\" FOR EACH ROW  EXECUTE PROCEDURE Smr{tableName}_create_trig();";
-                string configring = $"CREATE TEXT SEARCH CONFIGURATION \"{tableName}FTConfiguration\" (COPY = simple);";
+                string createConfiguration = $"CREATE TEXT SEARCH CONFIGURATION \"{tableName}FTConfiguration\" (COPY = simple);";
                 string TextColumn = $"ALTER TABLE \"{tableName}\" ADD COLUMN \"Text\" text;";
                 string dictionaryName = $"{tableName}FTDictionary";
-                string text0 = $"CREATE TEXT SEARCH DICTIONARY \"{tableName}FTDictionary\" (TEMPLATE = snowball, Language = {lang}, StopWords = {lang})";
+                string createDictionary = $"CREATE TEXT SEARCH DICTIONARY \"{tableName}FTDictionary\" (TEMPLATE = snowball, Language = {lang}, StopWords = {lang})";
 
                 // This changes the shared built-in configuration named by lang, not the per-table
                 // configuration made above, so every table that uses the same language is
                 // affected.
-                string text1 = $"ALTER TEXT SEARCH CONFIGURATION {lang} ALTER MAPPING FOR asciiword WITH {dictionaryName}";
-                string text2 = $"CREATE INDEX \"{tableName}FTIndex\" ON \"{tableName}\" USING GIN (to_tsvector('{lang}', \"Text\")) where \"Text\" IS NOT NULL";
+                string alterMapping = $"ALTER TEXT SEARCH CONFIGURATION {lang} ALTER MAPPING FOR asciiword WITH {dictionaryName}";
+                string createIndex = $"CREATE INDEX \"{tableName}FTIndex\" ON \"{tableName}\" USING GIN (to_tsvector('{lang}', \"Text\")) where \"Text\" IS NOT NULL";
                 try
                 {
                     customQuery.SqlText = ExtentionColumn;
@@ -217,7 +217,7 @@ namespace Talneren.Search
 
                 try
                 {
-                    customQuery.SqlText = configring;
+                    customQuery.SqlText = createConfiguration;
                     customQuery.Execute();
                 }
                 catch (Exception e) { } // конфигурация поиска
@@ -229,13 +229,13 @@ namespace Talneren.Search
                 catch (Exception e) { } // Колонка индекса
                 try
                 {
-                    customQuery.SqlText = text0;
+                    customQuery.SqlText = createDictionary;
                     customQuery.Execute();
                 }
                 catch (Exception e) { }
                 try
                 {
-                    customQuery.SqlText = text1;
+                    customQuery.SqlText = alterMapping;
                     customQuery.Execute();
                 }
                 catch (Exception e) { } // Сопоставление конфигурации поиска и словаря
@@ -245,7 +245,7 @@ namespace Talneren.Search
                 FillAllFilesInSection(tableName);
                 try
                 {
-                    customQuery.SqlText = text2;
+                    customQuery.SqlText = createIndex;
                     customQuery.Execute();
                 }
                 catch (Exception e) { } // создание индекса   
@@ -411,17 +411,17 @@ namespace Talneren.Search
                                         break;
                                     case "pdf":
 
-                                        PdfReader reader1 = new PdfReader((byte[])reader.GetValue(0));
+                                        PdfReader pdfReader = new PdfReader((byte[])reader.GetValue(0));
                                         StringBuilder text = new StringBuilder();
                                         // iTextSharp numbers pages from 1 up to NumberOfPages
                                         // inclusive.
-                                        for (int i = 1; i <= reader1.NumberOfPages; i++)
+                                        for (int i = 1; i <= pdfReader.NumberOfPages; i++)
                                         {
                                             ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
-                                            string thePage = PdfTextExtractor.GetTextFromPage(reader1, i, strategy);
+                                            string thePage = PdfTextExtractor.GetTextFromPage(pdfReader, i, strategy);
                                             text.Append(thePage);
                                         }
-                                        reader1.Close();
+                                        pdfReader.Close();
                                         data = text.ToString();
                                         break;
                                 }
@@ -449,8 +449,8 @@ namespace Talneren.Search
                 var customQuery = new CustomQuery(_userConnection);
                 string removeIndexText = $"DROP FULLTEXT INDEX ON {tableName};";
                 string removeKeyIndexText = $"DROP INDEX fts_index ON {tableName};";
-                string stPlist = tableName + "StopList";
-                string removeStopListText = $"DROP FULLTEXT STOPLIST {stPlist};";
+                string stopListName = tableName + "StopList";
+                string removeStopListText = $"DROP FULLTEXT STOPLIST {stopListName};";
                 string catalog = tableName + "FTCatalog";
                 string removeCatalogText = $"DROP FULLTEXT CATALOG {catalog};";
                 string ExtentionColumn = "ALTER TABLE " + tableName + " DROP COLUMN Extention;";
@@ -508,7 +508,7 @@ namespace Talneren.Search
                 string dropConfiguration = $"DROP TEXT SEARCH CONFIGURATION \"{tableName}FTConfiguration\";";
                 string dropTriggerExtention = $"DROP TRIGGER \"AddSearchIndex{tableName}\" on \"{tableName}\";";
                 string dropTriggerFunctionExtention = $"DROP FUNCTION Smr{tableName}_create_trig();";
-                string comment = $"ALTER TABLE \"{tableName}\" DROP COLUMN \"Extention\";";
+                string dropExtentionColumn = $"ALTER TABLE \"{tableName}\" DROP COLUMN \"Extention\";";
                 string txtColumn = $"ALTER TABLE \"{tableName}\" DROP COLUMN \"Text\";";
 
                 try
@@ -537,7 +537,7 @@ namespace Talneren.Search
                 catch (Exception) { }
                 try
                 {
-                    customQuery.SqlText = comment;
+                    customQuery.SqlText = dropExtentionColumn;
                     customQuery.Execute();
                 }
                 catch (Exception) { }
