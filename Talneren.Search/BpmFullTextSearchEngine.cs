@@ -220,25 +220,25 @@ namespace Talneren.Search
                     customQuery.SqlText = createConfiguration;
                     customQuery.Execute();
                 }
-                catch (Exception e) { } // конфигурация поиска
+                catch (Exception) { } // конфигурация поиска
                 try
                 {
                     customQuery.SqlText = TextColumn;
                     customQuery.Execute();
                 }
-                catch (Exception e) { } // Колонка индекса
+                catch (Exception) { } // Колонка индекса
                 try
                 {
                     customQuery.SqlText = createDictionary;
                     customQuery.Execute();
                 }
-                catch (Exception e) { }
+                catch (Exception) { }
                 try
                 {
                     customQuery.SqlText = alterMapping;
                     customQuery.Execute();
                 }
-                catch (Exception e) { } // Сопоставление конфигурации поиска и словаря
+                catch (Exception) { } // Сопоставление конфигурации поиска и словаря
                 // The Text column is filled before the GIN index is built, so the index is created
                 // over text that already exists. Files added later are indexed only if something
                 // calls FillTextColumn for them.
@@ -248,7 +248,7 @@ namespace Talneren.Search
                     customQuery.SqlText = createIndex;
                     customQuery.Execute();
                 }
-                catch (Exception e) { } // создание индекса   
+                catch (Exception) { } // создание индекса   
 
             }
         }
@@ -321,9 +321,7 @@ namespace Talneren.Search
             .IsEqual(Column.Parameter(fileId))
             .And("Size")
             .IsNotEqual(Column.Parameter(0)) as Select;
-            // GetSqlText with parameters inlined as values; sel is never read.
             select.BuildParametersAsValue = true;
-            string sel = select.GetSqlText();
             try
             {
                 using (DBExecutor dbExecutor = _userConnection.EnsureDBConnection())

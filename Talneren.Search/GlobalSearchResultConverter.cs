@@ -52,9 +52,8 @@ namespace Talneren.Search
         /// </summary>
         public static List<SearchResultGroup> GetGroupedSections(SearchResult searchResult, string schemaName)
         {
-            var searchResultGroup = new List<SearchResultGroup>
+            return new List<SearchResultGroup>
                 {new SearchResultGroup() {Count = searchResult.Results.Count(), Type = "DocumentFile", TypeAlias = "File"}};
-            return searchResultGroup;
         }
     }
 

@@ -60,8 +60,7 @@ namespace Talneren.Search
                 .From(Constants.SettingsTableName)
                 .Where("Name").IsEqual(Column.Parameter(schemaName));
 
-            string serializedSettings = settingsSelect.ExecuteScalar<string>();
-            return serializedSettings;
+            return settingsSelect.ExecuteScalar<string>();
 		}
 
         /// <summary>
