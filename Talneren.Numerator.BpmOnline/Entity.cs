@@ -24,8 +24,8 @@ namespace Talneren.Numerator.BpmOnline
         /// </summary>
         public object Get<T>(string column)
         {
-            EntitySchemaColumn c = _bpmEntity.Schema.GetSchemaColumnByPath(column);
-            return _bpmEntity.GetTypedColumnValue<T>(c);
+            EntitySchemaColumn schemaColumn = _bpmEntity.Schema.GetSchemaColumnByPath(column);
+            return _bpmEntity.GetTypedColumnValue<T>(schemaColumn);
         }
 
         /// <summary>
@@ -34,21 +34,20 @@ namespace Talneren.Numerator.BpmOnline
         /// </summary>
         public string GetDisplayColumnValue(string column)
         {
-            EntitySchemaColumn c = _bpmEntity.Schema.GetSchemaColumnByPath(column);
-            if (c.DataValueType.IsLookup)
+            EntitySchemaColumn schemaColumn = _bpmEntity.Schema.GetSchemaColumnByPath(column);
+            if (schemaColumn.DataValueType.IsLookup)
             {
-                Guid value = _bpmEntity.GetTypedColumnValue<Guid>(c);
+                Guid value = _bpmEntity.GetTypedColumnValue<Guid>(schemaColumn);
                 if (value == Guid.Empty)
                 {
                     return "";
                 }
 
-                string displayValue = GetEntityDisplayColumn(c, value);
-                return displayValue;
+                return GetEntityDisplayColumn(schemaColumn, value);
             }
             else
             {
-                return _bpmEntity.GetColumnValue(c).ToString();
+                return _bpmEntity.GetColumnValue(schemaColumn).ToString();
             }
         }
         
