@@ -110,10 +110,10 @@ namespace Talneren.Numerator.BpmOnline
             }
             else if (block.Type == NumberPartType.SequenceNumberByColumn)
             {
-                object recorBindingValue = entity.Get<Guid>(block.Column);
+                object recordBindingValue = entity.Get<Guid>(block.Column);
                 // A column part gets its own counter per linked record, for example
                 // "Order_Account_<guid>", so numbering starts at 1 for each linked record.
-                string key = settings.SchemaName + "_" + block.Column + "_" + recorBindingValue;
+                string key = settings.SchemaName + "_" + block.Column + "_" + recordBindingValue;
                 return new NumberStorage(key, userConnection, SimpleIncrementer);
             }
 
