@@ -19,8 +19,7 @@ namespace Talneren.Numerator.BpmOnline
             var selectQuery = new Select(userConnection).Column("Data")
                                     .From(Constants.SettingsTableName)
                                         .Where("Name").IsEqual(Column.Parameter(schemaName));
-            string settings = selectQuery.ExecuteScalar<string>();
-            return settings;
+            return selectQuery.ExecuteScalar<string>();
         }
 
         /// <summary>
@@ -32,8 +31,7 @@ namespace Talneren.Numerator.BpmOnline
                                     .From(Constants.SettingsTableName)
                                         .Where("Id").IsEqual(Column.Parameter(Guid.Parse("9109bd11-67b7-4d6c-b05a-a62cc81b5143")));
             string settings = selectQuery.ExecuteScalar<string>();
-            var deserializeObject = JsonConvert.DeserializeObject<NumeratorSetting>(settings);
-            return deserializeObject;
+            return JsonConvert.DeserializeObject<NumeratorSetting>(settings);
         }
 
         /// <summary>
