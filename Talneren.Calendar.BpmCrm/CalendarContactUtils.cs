@@ -156,31 +156,31 @@ namespace Talneren.Calendar.BpmCrm
 			{
 				foreach(Guid group in groups)
 				{
-					List<Guid> tagGroups = new List<Guid>();
+					List<Guid> descendantGroups = new List<Guid>();
 
-					Guid tmpGroup;
+					Guid currentGroup;
 					int i = 0;
-					// Walks tagGroups as a queue. The first pass loads the children of group; each
+					// Walks descendantGroups as a queue. The first pass loads the children of group; each
 					// later pass takes the next queued entry and appends its children. The loop
 					// ends once every queued entry has been visited (Count == i).
 					do
 					{
-						if(tagGroups.Count == 0)
-							tmpGroup = group;
+						if(descendantGroups.Count == 0)
+							currentGroup = group;
 						else
 						{
 							i++;
-							tmpGroup = tagGroups[i - 1];
+							currentGroup = descendantGroups[i - 1];
 						}
-						if(IsGroupHaveChild(tmpGroup, userConnection))
+						if(IsGroupHaveChild(currentGroup, userConnection))
 						{
-							GetChilds(tmpGroup, userConnection, tagGroups);
+							GetChilds(currentGroup, userConnection, descendantGroups);
 						}
 					}
-					while(tagGroups.Count != i);
-					// tagGroups excludes group itself, which is already in groups, so only
+					while(descendantGroups.Count != i);
+					// descendantGroups excludes group itself, which is already in groups, so only
 					// grandchildren and deeper are added here.
-					childUnits.AddRange(tagGroups);
+					childUnits.AddRange(descendantGroups);
 				}
 				groups.AddRange(childUnits);
 

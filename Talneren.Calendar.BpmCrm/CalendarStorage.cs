@@ -113,12 +113,12 @@ namespace Talneren.Calendar.BpmCrm
 				// A fresh Id per copied day, so the source rows stay untouched. The same id links
 				// the interval rows inserted below.
 				Guid newId = Guid.NewGuid();
-				Insert insertDayInCalendar = new Insert(_userConnection).Into("DayOff")
+				Insert insertDayOff = new Insert(_userConnection).Into("DayOff")
 					.Set("Id", Column.Parameter(newId))
 					.Set("Date", Column.Parameter(sourceCalendarOffDay.Date))
 					.Set("DayTypeId", Column.Parameter(Constants.DayTypeReverse[sourceCalendarOffDay.Type]))
 					.Set("CalendarId", Column.Parameter(targetCalendar.Id)) as Insert;
-				insertDayInCalendar.Execute();
+				insertDayOff.Execute();
 
 				foreach(var period in sourceCalendarOffDay.WorkPeriods)
 				{
