@@ -223,8 +223,7 @@ namespace Talneren.Calendar.BpmCrm
 				.Column("CalendarId")
 				.Where("Id")
 				.IsEqual(Column.Parameter(contactId)) as Select;
-			Guid calendarId = select.ExecuteScalar<Guid>();
-			return calendarId;
+			return select.ExecuteScalar<Guid>();
 		}
 
 		private static Guid GetCalendarIdForUser(UserConnection userConnection, Guid userId)
@@ -236,8 +235,7 @@ namespace Talneren.Calendar.BpmCrm
 				.Column("Id")
 				.Where("UserId")
 				.IsEqual(Column.Parameter(userId)) as Select;
-			Guid calendarId = select.ExecuteScalar<Guid>();
-			return calendarId;
+			return select.ExecuteScalar<Guid>();
 		}
 		private static Guid GetContactId(UserConnection userConnection, Guid userId)
 		{
@@ -246,8 +244,7 @@ namespace Talneren.Calendar.BpmCrm
 				.Column("ContactId")
 				.Where("Id")
 				.IsEqual(Column.Parameter(userId)) as Select;
-			Guid contactId = select.ExecuteScalar<Guid>();
-			return contactId;
+			return select.ExecuteScalar<Guid>();
 		}
 	}
 }
